@@ -50,7 +50,7 @@ namespace TorvaLin.Sql
             //数据缓存注入
             if (_dataBaseType == DataBaseType.SqlServer)
             {
-                _cache = new DataAccess.SqlServer.DataCache(_contextKey, _cacheConfig);
+                _cache = new Caches.DataCache(_contextKey, _cacheConfig);
                 _schemaInfo = new DataAccess.SqlServer.SchemaInfo();
                 _initialize = new DataAccess.SqlServer.Initialize();
             }

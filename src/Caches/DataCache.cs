@@ -1,4 +1,5 @@
 using TorvaLin.Sql.Configurations;
+using TorvaLin.Sql.DataAccess;
 using TorvaLin.Sql.Domains;
 using TorvaLin.Sql.Functions;
 using Microsoft.Data.SqlClient;

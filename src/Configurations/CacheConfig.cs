@@ -1,5 +1,6 @@
 using TorvaLin.Sql.Caches;
 using TorvaLin.Sql.Domains;
+using TorvaLin.Sql.Functions;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

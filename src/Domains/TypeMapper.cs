@@ -134,7 +134,7 @@ namespace TorvaLin.Sql.Domains
         {
             switch (dbType)
             {
-                case DataBaseType.SQLServer:
+                case DataBaseType.SqlServer:
                     if (!sqlServerTypes.ContainsKey(type))
                         return null;
                     return sqlServerTypes[type];

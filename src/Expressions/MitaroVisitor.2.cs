@@ -141,7 +141,7 @@ namespace TorvaLin.Sql.Expressions
             switch (mcExp.Method.Name)
             {
                 case "Contains":
-                    if (this.dbType == DataBaseType.SQLServer)
+                    if (this.dbType == DataBaseType.SqlServer)
                     {
                         if (notEquals)
                         {

@@ -22,6 +22,11 @@ namespace TorvaLin.Sql.Expressions
             DbType = dbType;
         }
 
+        public static MitaroVisitor Creater<T>(Expression<Func<T, bool>> exp, DataBaseType dbType)
+        {
+            return Creater(exp, dbType, "");
+        }
+
         public static MitaroVisitor Creater(Expression exp, DataBaseType dbType, string fn = "")
         {
             if (exp == null)

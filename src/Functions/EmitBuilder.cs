@@ -84,4 +84,27 @@ namespace TorvaLin.Sql.Functions
             return dm;
         }
     }
+
+    /// <summary>
+    /// 泛型实体构造器, EmitBuilder的类型化封装
+    /// </summary>
+    internal class InstanceBuilder<T>
+    {
+        private readonly EmitBuilder _builder;
+
+        private InstanceBuilder(EmitBuilder builder)
+        {
+            _builder = builder;
+        }
+
+        public T Build(IDataRecord dataRecord)
+        {
+            return (T)_builder.Build(dataRecord);
+        }
+
+        public static InstanceBuilder<T> CreateBuilder(IDataRecord dataRecord)
+        {
+            return new InstanceBuilder<T>(EmitBuilder.CreateBuilder(typeof(T), dataRecord));
+        }
+    }
 }

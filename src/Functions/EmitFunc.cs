@@ -10,7 +10,7 @@ namespace TorvaLin.Sql.Functions
     /// </summary>
     internal static class EmitFunc
     {
-        public static T MapFrom<T>(object data)
+        public static T MapFrom<T>(this object data)
         {
             var target = Activator.CreateInstance<T>();
             var temp = typeof(T).GetProperties();
@@ -23,13 +23,13 @@ namespace TorvaLin.Sql.Functions
             }
             return target;
         }
-        public static int GetCount(object data)
+        public static int GetCount(this object data)
         {
             var num = data.GetType().GetMethod("get_Count")
                 .Invoke(data, null);
             return num == null ? 0 : (int)num;
         }
-        public static object GetItem(object data, int index)
+        public static object GetItem(this object data, int index)
         {
             return data.GetType().GetMethod("get_Item")
                 .Invoke(data, new object[] { index });
@@ -38,7 +38,7 @@ namespace TorvaLin.Sql.Functions
         {
             return GetValue(data, TypeFunc.GetName(propertyName));
         }
-        public static Object? GetValue(object data, string propertyName)
+        public static Object? GetValue(this object data, string propertyName)
         {
             var type = data.GetType();
             var dynamicMethod = new DynamicMethod("dynamicMethod", typeof(object), new Type[] { type }, type);
@@ -137,7 +137,7 @@ namespace TorvaLin.Sql.Functions
         /// <summary>
         /// 检查值是否符合类型及长度要求
         /// </summary>
-        public static bool CheckValue(object value, Type type, bool isNullable, int length)
+        public static bool CheckValue(this object value, Type type, bool isNullable, int length)
         {
             if (type == typeof(string))
             {

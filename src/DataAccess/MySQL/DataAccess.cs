@@ -91,7 +91,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                     if (instances.TryDequeue(out var item))
                     {
                         MySqlCommand cmd;
-                        if ((item.Action == Actions.Insert || item.Action == Actions.Update))
+                        if ((item.Action == Actions.Add || item.Action == Actions.Update))
                         {
                             cmd = CommonFactory.CreateCommand(con, trans, item.SqlText, item.Data);
                         }
@@ -105,7 +105,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                         }
                         iResult += cmd.ExecuteNonQuery();
                         //取AutoIncrement自增长主键, 给insert输入对象赋值
-                        if (item.Action == Actions.Insert)
+                        if (item.Action == Actions.Add)
                         {
                             // Inserts write LastInsertedId back into the entity's auto-increment
                             // property so the caller can see the generated key.

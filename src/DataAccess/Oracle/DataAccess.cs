@@ -108,7 +108,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
                     if (instances.TryDequeue(out MitaroEntity instance))
                     {
                         OracleCommand sqlCommand;
-                        if (instance.Action == Actions.Insert || instance.Action == Actions.Update)
+                        if (instance.Action == Actions.Add || instance.Action == Actions.Update)
                         {
                             sqlCommand = CommonFactory.CreateCommand(sqlConnection, sqlTransaction, instance.SqlText, instance.Data);
                         }

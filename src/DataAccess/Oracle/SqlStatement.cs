@@ -1,4 +1,3 @@
-using TorvaLin.Sql.Applications;
 using TorvaLin.Sql.Domains;
 using TorvaLin.Sql.Expressions;
 using TorvaLin.Sql.Functions;

@@ -94,7 +94,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
                     if (instances.TryDequeue(out var item))
                     {
                         SqlCommand sqlCommand;
-                        if (item.Action == Actions.Insert || item.Action == Actions.Update)
+                        if (item.Action == Actions.Add || item.Action == Actions.Update)
                         {
                             sqlCommand = CommonFactory.CreateCommand(sqlConnection, sqlTransaction, item.SqlText, item.Data);
                         }
