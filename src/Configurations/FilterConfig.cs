@@ -28,10 +28,6 @@ namespace TorvaLin.Sql.Configurations
 
         public void AddFilter(string name, string value, Type type)
         {
-            if (type == typeof(DateTime) || type == typeof(string))
-            {
-                value = "'" + value + "'";
-            }
             _filters.TryAdd(name, new FilterProperty(name, value, type));
         }
 

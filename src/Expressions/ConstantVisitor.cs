@@ -87,6 +87,7 @@ namespace TorvaLin.Sql.Expressions
             {
                 if (type == typeof(DateTime) || type == typeof(DateTime?))
                 {
+                    value = Convert.ToDateTime(value).ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                     switch (dbType)
                     {
                         case Domains.DataBaseType.SqlServer:

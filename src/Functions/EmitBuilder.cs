@@ -68,8 +68,10 @@ namespace TorvaLin.Sql.Functions
                     generator.Emit(OpCodes.Ldc_I4, i);
                     generator.Emit(OpCodes.Callvirt, getValueMethod);
                     // The column's runtime type must match the property type, or its nullable
-                    // form, or the unbox throws when the mapper runs.
-                    generator.Emit(OpCodes.Unbox_Any, nullType ? TypeMapper.GetNullable(dataRecord.GetFieldType(i)) : dataRecord.GetFieldType(i));
+                    // form, or the unbox throws when the mapper runs. A property of type object
+                    // takes the value as read.
+                    if (pi.PropertyType != typeof(object))
+                        generator.Emit(OpCodes.Unbox_Any, nullType ? TypeMapper.GetNullable(dataRecord.GetFieldType(i)) : dataRecord.GetFieldType(i));
 
                     generator.Emit(OpCodes.Callvirt, pi.GetSetMethod()!);
                     generator.MarkLabel(endIfLabel);

@@ -28,6 +28,45 @@ namespace TorvaLin.Sql.Tests
         }
 
         [Fact]
+        public void GlobalFiltersAreQuotedOnceAndJoinTheCondition()
+        {
+            var ctx = Db.Open(Tables.Ticket, m => m.AddFilter("Tenant", "t1", typeof(string)), out _);
+            Assert.Equal(3, ctx.FindList<Ticket>().Count(x => x.Tenant == "t1"));
+            Assert.Equal(3, ctx.FindList<Ticket>().Count);
+            var rank3 = ctx.FindList<Ticket>(x => x.Rank == 3);
+            Assert.Equal(2, rank3.Count);
+            Assert.All(rank3, x => Assert.Equal("t1", x.Tenant));
+
+            IMitaro byRank = new Mitaro(DataBaseType.MySQL, Db.ConnectionString);
+            byRank.AddFilter("Rank", "3", typeof(int));
+            byRank.Init(out var ctx2, out _);
+            Assert.Equal(3, ctx2.FindList<Ticket>().Count);
+        }
+
+        [Fact]
+        public void ToEntityWritesEachTableIntoTheFolderAndKeepsExistingFiles()
+        {
+            Db.Open("DROP TABLE IF EXISTS Gadget", "DROP TABLE IF EXISTS Widget",
+                "CREATE TABLE Gadget (Id int AUTO_INCREMENT PRIMARY KEY, Name varchar(20), Price decimal(10,2), Active bit, " +
+                "Made datetime, Day date, Ratio double, Notes longtext)",
+                "CREATE TABLE Widget (Id int PRIMARY KEY, Label varchar(10))");
+            IMitaro mitaro = new Mitaro(DataBaseType.MySQL, Db.ConnectionString);
+            mitaro.Init(out _, out _);
+            var folder = Path.Combine(Path.GetTempPath(), "torvalin-" + Guid.NewGuid().ToString("N"), "Entities");
+
+            mitaro.ToEntity("Shop.Entities", folder, false);
+            Assert.True(File.Exists(Path.Combine(folder, "Gadget.cs")));
+            Assert.Contains("public Double Ratio", File.ReadAllText(Path.Combine(folder, "Gadget.cs")));
+            Assert.True(File.Exists(Path.Combine(folder, "WidgetQuery.cs")));
+            var error = Assert.Throws<MitaroException>(() => mitaro.ToEntity("Shop.Entities", folder, false));
+            Assert.StartsWith("the file: ", error.Message);
+
+            var chosen = Path.Combine(folder, "Chosen");
+            mitaro.ToEntity("Shop.Entities", chosen, new[] { "Widget" }, false);
+            Assert.Equal(new[] { "Widget.cs", "WidgetQuery.cs" }, Directory.GetFiles(chosen).Select(Path.GetFileName).OrderBy(x => x));
+        }
+
+        [Fact]
         public void UnsupportedDatabaseTypeThrows()
         {
             Assert.Throws<MitaroException>(() => new Mitaro(DataBaseType.SQLite, Db.ConnectionString));

@@ -47,9 +47,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
             sb.AppendFormat("\tpublic class  {0} \r\n \t{{ \r\n", tableInfo.Name + "Query");
             foreach (var column in tableInfo.Columns)
             {
-                // Types are resolved through the SqlServer mapping even in this MySQL factory, so
-                // the range split below depends on what that mapping returns for MySQL type names.
-                var inType = TypeMapper.GetSqlType(column.Type, DataBaseType.SqlServer);
+                var inType = TypeMapper.GetSqlType(column.Type, DataBaseType.MySQL);
                 // Numeric and date columns get a nullable Min/Max pair for range filters, for
                 // example column Age becomes AgeMin and AgeMax; long and double are not in this
                 // list and fall through to the plain property.
@@ -80,7 +78,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
             // name.
             sb.AppendFormat("\t\t/// {0} \r\n", string.IsNullOrEmpty(columnInfo.Descreption) ? columnInfo.Name : columnInfo.Descreption);
             sb.Append("\t\t/// </summary> \r\n");
-            var sqlType = TypeMapper.GetSqlType(columnInfo.Type, DataBaseType.SqlServer);
+            var sqlType = TypeMapper.GetSqlType(columnInfo.Type, DataBaseType.MySQL);
             string vType = sqlType.Name;
             // Int16 and Int64 are both written as "int", so a bigint column yields an int property
             // that cannot hold values beyond Int32.
@@ -100,7 +98,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
             sb.Append("\t\t/// <summary> \r\n");
             sb.AppendFormat("\t\t/// {0} \r\n", string.IsNullOrEmpty(columnInfo.Descreption) ? columnInfo.Name : columnInfo.Descreption);
             sb.Append("\t\t/// </summary> \r\n");
-            var sqlType = TypeMapper.GetSqlType(columnInfo.Type, DataBaseType.SqlServer);
+            var sqlType = TypeMapper.GetSqlType(columnInfo.Type, DataBaseType.MySQL);
             string vType = sqlType.Name;
             if (vType.Equals("Int16") || vType.Equals("Int32") || vType.Equals("Int64")) vType = "int";
             else if (vType.Equals("String")) vType = "string";

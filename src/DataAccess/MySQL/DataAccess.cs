@@ -72,7 +72,8 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         }
 
         /// <summary>
-        /// Drains the queue in one transaction, running each entity's SQL in the order dequeued.
+        /// Drains the queue in one transaction, running each entity's SQL in the order dequeued;
+        /// inside an ambient transaction the commands run in it.
         /// </summary>
         public int TransCommit(ConcurrentQueue<MitaroEntity> instances)
         {
@@ -82,7 +83,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
             try
             {
                 con.Open();
-                trans = con.BeginTransaction();
+                trans = System.Transactions.Transaction.Current == null ? con.BeginTransaction() : null;
 
                 while (!instances.IsEmpty)
                 {
@@ -117,7 +118,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                         throw new MitaroException("instances queue error!");
                     }
                 }
-                trans.Commit();
+                trans?.Commit();
                 return iResult;
             }
             catch (Exception ex)
@@ -324,7 +325,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                         {
                             // Each value is checked against its declared type, nullability and
                             // length before any connection is opened.
-                            if (!TypeFunc.CheckValue(parameters[p.OrderIndex - 1], TypeMapper.GetSqlType(p.Type, DataBaseType.SqlServer), p.IsNullable, p.Length))
+                            if (!TypeFunc.CheckValue(parameters[p.OrderIndex - 1], TypeMapper.GetSqlType(p.Type, DataBaseType.MySQL), p.IsNullable, p.Length))
                             {
                                 throw new MitaroException($"procedure parameters name: {p.Name} error");
                             }

@@ -99,9 +99,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                 {
                     foreach (KeyValuePair<string, string> kv in entitys)
                     {
-                        // The path is joined with a backslash, so the file names assume Windows
-                        // path rules.
-                        if (File.Exists(fileFullPath + "\\" + kv.Key + ".cs"))
+                        if (File.Exists(Path.Combine(fileFullPath, kv.Key + ".cs")))
                         {
                             throw new MitaroException("the file: " + kv.Key + ".cs exists");
                         }
@@ -109,7 +107,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                 }
                 foreach (KeyValuePair<string, string> kv in entitys)
                 {
-                    TypeFunc.WriteContent(fileFullPath + "\\" + kv.Key + ".cs", kv.Value);
+                    TypeFunc.WriteContent(Path.Combine(fileFullPath, kv.Key + ".cs"), kv.Value);
                 }
             }
         }

@@ -288,7 +288,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         {
             var type = typeof(T);
             StringBuilder sb = new StringBuilder();
-            sb.AppendFormat("Update {0} Set {1} Where", type.Name, GetPropertys(concern.Exps, false));
+            sb.AppendFormat("Update {0} Set {1} Where", type.Name, string.Join(",", TypeFunc.GetNames(concern.Exps).Select(n => $"`{n}`=@{n}")));
             int i = 0;
             var keys = _typeKeys.GetKey(type);
             foreach (var key in keys)

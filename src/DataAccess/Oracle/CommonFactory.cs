@@ -72,9 +72,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             classStr.Append($"\tpublic class  {tableInfo.Name + "Query"} \r\n \t{{ \r\n");
             foreach (ColumnInfo column in tableInfo.Columns)
             {
-                // The type here is looked up with the SqlServer mapping, not the Oracle one, so
-                // which columns get Min/Max depends on how that mapping reads Oracle type names.
-                Type t = TypeMapper.GetSqlType(column.Type, DataBaseType.SqlServer);
+                Type t = TypeMapper.GetSqlType(column.Type, DataBaseType.Oracle);
                 // Only int, DateTime, decimal and float count as range types; long, short and
                 // double columns fall through to the plain property branch.
                 if (t == typeof(int) || t == typeof(DateTime) || t == typeof(decimal) || t == typeof(float))
@@ -171,7 +169,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             propty.Append("\t\t/// <summary> \r\n");
             propty.Append($"\t\t/// {(!string.IsNullOrEmpty(columnInfo.Descreption) ? columnInfo.Descreption : columnInfo.Name)} \r\n");
             propty.Append("\t\t/// </summary> \r\n");
-            string typeName = TypeMapper.GetSqlType(columnInfo.Type, DataBaseType.SqlServer).Name;
+            string typeName = TypeMapper.GetSqlType(columnInfo.Type, DataBaseType.Oracle).Name;
             //特例
             if (typeName.Equals("Int16") || typeName.Equals("Int32") || typeName.Equals("Int64"))
             {

@@ -93,7 +93,8 @@ namespace TorvaLin.Sql.DataAccess.Oracle
         /// <returns>操作行数</returns>
         public int TransCommit(ConcurrentQueue<MitaroEntity> instances)
         {
-            // Drains the queue in FIFO order inside one transaction. Insert and Update bind all
+            // Drains the queue in FIFO order inside one transaction, the ambient one when there is
+            // one. Insert and Update bind all
             // entity properties; Delete and UpdateWithSql bind only the key properties; any other
             // action runs the SQL with no parameters.
             int result = 0;
@@ -102,7 +103,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             try
             {
                 sqlConnection.Open();
-                sqlTransaction = sqlConnection.BeginTransaction();
+                sqlTransaction = System.Transactions.Transaction.Current == null ? sqlConnection.BeginTransaction() : null;
                 while (!instances.IsEmpty)
                 {
                     if (instances.TryDequeue(out MitaroEntity instance))
@@ -130,7 +131,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
                         throw new MitaroException("instances queue error!");
                     }
                 }
-                sqlTransaction.Commit();
+                sqlTransaction?.Commit();
                 return result;
             }
             catch (Exception ex)
@@ -375,7 +376,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
                     {
                         foreach (ProcedureParameter item in procedure.Parameters)
                         {
-                            if (!parameters[item.OrderIndex - 1].CheckValue(TypeMapper.GetSqlType(item.Type, DataBaseType.SqlServer), item.IsNullable, item.Length))
+                            if (!parameters[item.OrderIndex - 1].CheckValue(TypeMapper.GetSqlType(item.Type, DataBaseType.Oracle), item.IsNullable, item.Length))
                             {
                                 throw new MitaroException("procedure parameters  name: " + item.Name + " error");
                             }

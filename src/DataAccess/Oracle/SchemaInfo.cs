@@ -76,9 +76,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
                 {
                     foreach (var i in entitys)
                     {
-                        // Paths are joined with a backslash, so the output folder must be given
-                        // without a trailing separator and the form suits Windows paths.
-                        if (File.Exists(fileFullPath + "\\" + i.Key + ".cs"))
+                        if (File.Exists(Path.Combine(fileFullPath, i.Key + ".cs")))
                         {
                             throw new MitaroException("the file: " + i.Key + ".cs exists");
                         }
@@ -87,7 +85,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
 
                 foreach (var i in entitys)
                 {
-                    TypeFunc.WriteContent(fileFullPath + "\\" + i.Key + ".cs", i.Value);
+                    TypeFunc.WriteContent(Path.Combine(fileFullPath, i.Key + ".cs"), i.Value);
                 }
             }
         }

@@ -426,7 +426,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             var type = typeof(T);
 
             StringBuilder sql = new();
-            sql.AppendFormat("Update {0} Set {1} Where", type.Name, GetPropertys(concern.Exps, false));
+            sql.AppendFormat("Update {0} Set {1} Where", type.Name, string.Join(",", TypeFunc.GetNames(concern.Exps).Select(n => $"\"{n}\"=:{n}")));
 
             int index = 0;
 

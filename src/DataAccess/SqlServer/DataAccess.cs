@@ -75,8 +75,8 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
         }
 
         /// <summary>
-        /// Drains the queue inside one transaction; each entity's Action decides how its Data is
-        /// bound to its SqlText.
+        /// Drains the queue inside one transaction (the ambient one, when there is one); each
+        /// entity's Action decides how its Data is bound to its SqlText.
         /// </summary>
         public int TransCommit(ConcurrentQueue<MitaroEntity> instances)
         {
@@ -86,7 +86,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
             try
             {
                 sqlConnection.Open();
-                sqlTransaction = sqlConnection.BeginTransaction();
+                sqlTransaction = System.Transactions.Transaction.Current == null ? sqlConnection.BeginTransaction() : null;
                 while (!instances.IsEmpty)
                 {
                     // TryDequeue can fail if another thread empties the queue after the IsEmpty
@@ -114,7 +114,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
                         throw new MitaroException("instances queue error!");
                     }
                 }
-                sqlTransaction.Commit();
+                sqlTransaction?.Commit();
                 return result;
             }
             catch (Exception ex)

@@ -86,9 +86,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
                 {
                     foreach (var item in entitys)
                     {
-                        // The Windows backslash separator is hard-coded in both the check and the
-                        // write.
-                        if (File.Exists(fileFullPath + "\\" + item.Key + ".cs"))
+                        if (File.Exists(Path.Combine(fileFullPath, item.Key + ".cs")))
                         {
                             throw new MitaroException("the file: " + item.Key + ".cs exists ");
                         }
@@ -96,7 +94,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
                 }
                 foreach (var item in entitys)
                 {
-                    TypeFunc.WriteContent(fileFullPath + "\\" + item.Key + ".cs", item.Value);
+                    TypeFunc.WriteContent(Path.Combine(fileFullPath, item.Key + ".cs"), item.Value);
                 }
             }
         }
