@@ -146,9 +146,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
 
         public static ProcedureParameter CreateProcedureParameter(int typeLength, int orderIndex, MySqlDataReader dr)
         {
-            // The first character of the parameter name is dropped; the value must be non-empty or
-            // Remove throws.
-            string name = dr.GetString("Parameter").Remove(0, 1);
+            string name = dr.GetString("Parameter");
             var proParam = new ProcedureParameter
             {
                 Name = name,

@@ -168,16 +168,24 @@ namespace TorvaLin.Sql.DataAccess.MySQL
             return;
         }
 
+        /// <summary>
+        /// The rows go through a temporary file, loaded with LOAD DATA LOCAL, so the connection
+        /// string needs AllowLoadLocalInfile=true.
+        /// </summary>
         public void SqlBulkCopy(DataTable dt, string tableName)
         {
             var conn = new MySqlConnection(connectionString);
+            var fileName = Path.GetTempFileName();
             try
             {
+                File.WriteAllText(fileName, string.Concat(dt.Rows.Cast<DataRow>().Select(r => string.Join("\t", r.ItemArray.Select(ToField)) + "\n")));
                 MySqlBulkLoader bulk = new MySqlBulkLoader(conn)
                 {
-                    NumberOfLinesToSkip = 10000,
+                    FileName = fileName,
+                    Local = true,
                     TableName = tableName,//要导入的表  
                 };
+                bulk.Columns.AddRange(dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
                 bulk.Load();
             }
             catch (Exception ex)
@@ -186,12 +194,26 @@ namespace TorvaLin.Sql.DataAccess.MySQL
             }
             finally
             {
+                File.Delete(fileName);
                 if (conn != null)
                 {
                     conn.Close(); conn.Dispose();
                 }
             }
         }
+
+        /// <summary>
+        /// One field as LOAD DATA reads it by default: \N for null, backslash escapes, invariant
+        /// numbers and dates.
+        /// </summary>
+        private static string ToField(object value) => value switch
+        {
+            null or DBNull => "\\N",
+            bool b => b ? "1" : "0",
+            DateTime d => d.ToString("yyyy-MM-dd HH:mm:ss.ffffff", System.Globalization.CultureInfo.InvariantCulture),
+            IFormattable f => f.ToString(null, System.Globalization.CultureInfo.InvariantCulture),
+            _ => value.ToString().Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\n", "\\n").Replace("\r", "\\r"),
+        };
 
         /// <summary>
         /// Nullable properties become columns of their underlying type, because DataTable columns

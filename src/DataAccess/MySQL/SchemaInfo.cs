@@ -334,12 +334,14 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                             List<Procedure> procedures = new List<Procedure>();
                             while (dr.Read())
                             {
-                                // Rows are grouped by ObjectId, so one procedure spans several
-                                // rows, one for each parameter.
+                                // Rows are grouped by name, so one procedure spans several
+                                // rows, one for each parameter; the left join gives a procedure
+                                // without parameters one row whose OrderIndex is NULL.
                                 int id = dr.GetInt32("ObjectId");
-                                int typeLength = dr.GetInt16("TypeLength");
-                                int orderIndex = dr.GetInt32("OrderIndex");
-                                Procedure procedure = procedures.Where(x => x.KeyId == id).FirstOrDefault();
+                                bool noParameter = dr.IsDBNull(dr.GetOrdinal("OrderIndex"));
+                                int typeLength = noParameter ? -1 : dr.GetInt16("TypeLength");
+                                int orderIndex = noParameter ? -1 : dr.GetInt32("OrderIndex");
+                                Procedure procedure = procedures.Where(x => x.Name == dr.GetString("Name")).FirstOrDefault();
                                 if (procedure != null)
                                 {
                                     // A row where both the length and the order are -1 stands for
@@ -389,10 +391,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
             //load all tables
             TableLoader();
             //load all procedures
-            foreach (Procedure procedure in GetProcedureInfo().OrderBy(p => p.Name))
-            {
-                AddProcedure(procedure);
-            }
+            SaveProcedureInfo(GetProcedureInfo());
         }
     }
 }
