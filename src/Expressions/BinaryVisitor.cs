@@ -36,7 +36,7 @@ namespace TorvaLin.Sql.Expressions
                     break;
 
                 case ExpressionType.Or:
-                    Sql.AppendFormat("{0} Or {1}", MitaroVisitor.Creater(biExp.Left, dbType).Visit(), MitaroVisitor.Creater(biExp.Right, dbType).Visit());//字段在左边
+                    Sql.AppendFormat("({0} Or {1})", MitaroVisitor.Creater(biExp.Left, dbType).Visit(), MitaroVisitor.Creater(biExp.Right, dbType).Visit());//字段在左边
                     break;
 
                 case ExpressionType.OrElse:

@@ -1,3 +1,4 @@
+using System.Linq.Expressions;
 using TorvaLin.Sql.Configurations;
 using TorvaLin.Sql.DataAccess;
 using TorvaLin.Sql.Domains;
@@ -21,6 +22,43 @@ namespace TorvaLin.Sql.Tests
             keys.LoadKeys(new List<TableInfo>());
             return (new DataAccess.SqlServer.SqlStatement(filterConfig, keys, new DataAccess.SqlServer.SchemaInfo()),
                 new DataAccess.Oracle.SqlStatement(filterConfig, keys));
+        }
+
+        [Fact]
+        public void ConditionsCountsAndPagesFollowEachEngine()
+        {
+            var (sqlServer, oracle) = Statements();
+            bool active = true;
+            Assert.Equal("Select Count(*) From [Product] Where Name='O''Neil'", sqlServer.GetCount<Product>(x => x.Name == "O'Neil"));
+            Assert.Equal("Select Count(*) From \"Product\" Where Name='O''Neil'", oracle.GetCount<Product>(x => x.Name == "O'Neil"));
+            Assert.Equal("Select Count(*) From [Reading] Where (Active=1 And Active=0)", sqlServer.GetCount<Reading>(x => x.Active == active && !x.Active));
+            Assert.Equal("Select Count(*) From \"Reading\" Where Active=1", oracle.GetCount<Reading>(x => x.Active));
+            Assert.Equal("Select Count(*) From [Product] Where CharIndex('en',Name)>0", sqlServer.GetCount<Product>(x => x.Name.Contains("en")));
+            Assert.Equal("Select Count(*) From \"Product\" Where Name Not Like '%en%'", oracle.GetCount<Product>(x => !x.Name.Contains("en")));
+
+            var stocked = new List<Expression<Func<Product, bool>>> { x => x.Stock > 3 };
+            var byName = new OrderExp<Product>(x => x.Name, true);
+            Assert.Equal("Select [Id],[Name],[Stock],[Price],[Created] From [Product] Where   Stock>3  order by Name asc Offset 10 Row Fetch Next 10 Row Only",
+                sqlServer.GetSelect(stocked, byName, 2, 10));
+            Assert.Equal("Select * From (Select \"_t\".*, RowNum as rn From (Select \"Id\",\"Name\",\"Stock\",\"Price\",\"Created\" From \"Product\" " +
+                "Where   Stock>3 Order By Name Asc) \"_t\" Where RowNum<=20) \"_tt\" Where \"_tt\".rn>10", oracle.GetSelect(stocked, byName, 2, 10));
+        }
+
+        [Fact]
+        public void InsertUpdateAndDeleteBindEveryPropertyOrTheKeys()
+        {
+            var (sqlServer, oracle) = Statements();
+            var p = new Product();
+            Assert.Equal("Insert Into Product ([Id],[Name],[Stock],[Price],[Created]) Values (@Id,@Name,@Stock,@Price,@Created)",
+                sqlServer.CreateMitaroEntity(p, Actions.Add).SqlText);
+            Assert.Equal("Insert Into Product (\"Id\",\"Name\",\"Stock\",\"Price\",\"Created\") Values (:Id,:Name,:Stock,:Price,:Created)",
+                oracle.CreateMitaroEntity(p, Actions.Add).SqlText);
+            Assert.Equal("Update Product Set [Id]=@Id,[Name]=@Name,[Stock]=@Stock,[Price]=@Price,[Created]=@Created Where [Id]=@Id",
+                sqlServer.CreateMitaroEntity(p, Actions.Update).SqlText);
+            Assert.Equal("Update \"Product\" Set \"Id\"=:Id,\"Name\"=:Name,\"Stock\"=:Stock,\"Price\"=:Price,\"Created\"=:Created Where\"Id\"=:Id",
+                oracle.CreateMitaroEntity(p, Actions.Update).SqlText);
+            Assert.Equal("Delete From [Product] Where [Id]=@Id", sqlServer.CreateMitaroEntity(p, Actions.Delete).SqlText);
+            Assert.Equal("Delete From Product Where \"Id\"=:Id", oracle.CreateMitaroEntity(p, Actions.Delete).SqlText);
         }
 
         [Fact]
