@@ -341,7 +341,8 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                                 bool noParameter = dr.IsDBNull(dr.GetOrdinal("OrderIndex"));
                                 int typeLength = noParameter ? -1 : dr.GetInt16("TypeLength");
                                 int orderIndex = noParameter ? -1 : dr.GetInt32("OrderIndex");
-                                Procedure procedure = procedures.Where(x => x.Name == dr.GetString("Name")).FirstOrDefault();
+                                string procedureName = dr.GetString("Name");
+                                Procedure procedure = procedures.Where(x => x.Name == procedureName).FirstOrDefault();
                                 if (procedure != null)
                                 {
                                     // A row where both the length and the order are -1 stands for
@@ -354,7 +355,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                                 {
                                     procedure = new Procedure
                                     {
-                                        Name = dr.GetString("Name"),
+                                        Name = procedureName,
                                         KeyId = id
                                     };
                                     if (typeLength != -1 || orderIndex != -1)
