@@ -33,6 +33,15 @@ namespace TorvaLin.Sql.Tests
             ctx.ExecProcedure("AddCategory", new object[] { "E05", "Music" }, false);
             Assert.Equal(new[] { ("E05", "Music") }, ctx.FindList<Category>().Select(x => (x.Code, x.Title)));
 
+            // Procedures created after Init are loaded on their first call, each under its own key.
+            ctx.ExecNonQuery("DROP PROCEDURE IF EXISTS LateA");
+            ctx.ExecNonQuery("DROP PROCEDURE IF EXISTS LateB");
+            ctx.ExecNonQuery("CREATE PROCEDURE LateA(IN t varchar(50)) UPDATE Category SET Title = t");
+            ctx.ExecNonQuery("CREATE PROCEDURE LateB(IN t varchar(50)) UPDATE Category SET Title = CONCAT(Title, t)");
+            ctx.ExecProcedure("LateA", new object[] { "t5" }, false);
+            ctx.ExecProcedure("LateB", new object[] { "t6" }, false);
+            Assert.Equal("t5t6", Assert.Single(ctx.FindList<Category>()).Title);
+
             Assert.Throws<MitaroException>(() => ctx.ExecProcedure("AddCategory", new object[] { "E06" }, false));
             Assert.Throws<MitaroException>(() => ctx.ExecProcedure("NoSuchProcedure"));
         }

@@ -326,7 +326,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                 procedure = _schemaInfo.GetProcedureInfo(name).FirstOrDefault();
                 if (procedure != null)
                 {
-                    _schemaInfo.AddProcedure(procedure);
+                    ((SchemaInfo)_schemaInfo).SaveProcedureInfo(new List<Procedure> { procedure });
                     procedure = _schemaInfo.GetProcedure(name);
                 }
             }
