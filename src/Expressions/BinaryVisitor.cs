@@ -23,7 +23,7 @@ namespace TorvaLin.Sql.Expressions
                     }
                     else
                     {
-                        Sql.AppendFormat("{0}", Expression.Lambda(biExp.Left).Compile().DynamicInvoke()!.ToString() + Expression.Lambda(biExp.Right).Compile().DynamicInvoke()!.ToString());//字段在左边
+                        Sql.AppendFormat("{0}", Expression.Lambda(biExp).Compile().DynamicInvoke());//字段在左边
                     }
                     break;
 
@@ -54,16 +54,27 @@ namespace TorvaLin.Sql.Expressions
                 case ExpressionType.Equal://等于
                     if ((biExp.Left.Type == typeof(bool) || biExp.Left.Type == typeof(bool?)) && (biExp.Right.Type == typeof(bool) || biExp.Right.Type == typeof(bool?)))
                     {
-                        Sql.AppendFormat("{0}={1}", GetName(), GetValue());//字段在左边
+                        string value = GetValue();
+                        Sql.AppendFormat(value == "Null" ? "{0} Is Null" : "{0}={1}", GetName(), value);//字段在左边
                     }
                     else
                     {
-                        Sql.AppendFormat("{0}={1}", MitaroVisitor.Creater(biExp.Left, dbType).Visit(), MitaroVisitor.Creater(biExp.Right, dbType).Visit());//字段在左边
+                        string value = MitaroVisitor.Creater(biExp.Right, dbType).Visit();
+                        Sql.AppendFormat(value == "Null" ? "{0} Is Null" : "{0}={1}", MitaroVisitor.Creater(biExp.Left, dbType).Visit(), value);//字段在左边
                     }
                     break;
 
                 case ExpressionType.NotEqual://不等于
-                    Sql.AppendFormat("{0}<>{1}", MitaroVisitor.Creater(biExp.Left, dbType).Visit(), MitaroVisitor.Creater(biExp.Right, dbType).Visit());//字段在左边
+                    if ((biExp.Left.Type == typeof(bool) || biExp.Left.Type == typeof(bool?)) && (biExp.Right.Type == typeof(bool) || biExp.Right.Type == typeof(bool?)))
+                    {
+                        string value = GetValue();
+                        Sql.AppendFormat(value == "Null" ? "{0} Is Not Null" : "{0}<>{1}", GetName(), value);//字段在左边
+                    }
+                    else
+                    {
+                        string value = MitaroVisitor.Creater(biExp.Right, dbType).Visit();
+                        Sql.AppendFormat(value == "Null" ? "{0} Is Not Null" : "{0}<>{1}", MitaroVisitor.Creater(biExp.Left, dbType).Visit(), value);//字段在左边
+                    }
                     break;
 
                 case ExpressionType.LessThan://小于
@@ -115,6 +126,11 @@ namespace TorvaLin.Sql.Expressions
             else if (biExp.Right is MemberExpression mExp2 && mExp2.Expression is MemberExpression mExp3 && mExp3.Expression is ConstantExpression cExp2)
             {
                 value = new ConstantVisitor(cExp2, dbType, mExp3.Member.Name + "." + mExp2.Member.Name).Visit();
+            }
+            else
+            {
+                // A literal, or a value converted to bool?, is evaluated and written as a constant.
+                value = new ConstantVisitor(Expression.Constant(Expression.Lambda(biExp.Right).Compile().DynamicInvoke(), biExp.Right.Type), dbType).Visit();
             }
             return value;
         }

@@ -25,7 +25,7 @@ namespace TorvaLin.Sql.Expressions
 
         public override string Visit()
         {
-            var type = cstExp.Value.GetType();
+            var type = cstExp.Value?.GetType() ?? cstExp.Type;
             //exp 类型为常量表达式ConstantExpression
             if (type == typeof(string) || type.IsValueType)
             {
@@ -125,7 +125,7 @@ namespace TorvaLin.Sql.Expressions
             }
             else
             {
-                return "";
+                return "Null";
             }
         }
     }

@@ -75,6 +75,11 @@ namespace TorvaLin.Sql.Expressions
                 {
                     this.Sql.AppendFormat("{0}=1", meExp.Member.Name);
                 }
+                else if (meExp.Expression.NodeType == ExpressionType.Constant)
+                {
+                    // A captured bool is written by its value, as "1=1" or "0=1".
+                    this.Sql.AppendFormat("{0}=1", MitaroVisitor.Creater(meExp.Expression, dbType, meExp.Member.Name).Visit());
+                }
                 else
                 {
                     this.Sql.AppendFormat("{0}", meExp.Member.Name);
@@ -145,16 +150,16 @@ namespace TorvaLin.Sql.Expressions
                     {
                         if (notEquals)
                         {
-                            this.Sql.Append($"CharIndex('{MitaroVisitor.Creater(mcExp.Arguments[0], this.dbType, string.Empty).Visit().Replace("'", "")}',{MitaroVisitor.Creater(mcExp.Object, this.dbType, string.Empty).Visit()})=0");
+                            this.Sql.Append($"CharIndex('{MitaroVisitor.Creater(mcExp.Arguments[0], this.dbType, string.Empty).Visit()[1..^1]}',{MitaroVisitor.Creater(mcExp.Object, this.dbType, string.Empty).Visit()})=0");
                         }
                         else
                         {
-                            this.Sql.Append($"CharIndex('{MitaroVisitor.Creater(mcExp.Arguments[0], this.dbType, string.Empty).Visit().Replace("'", "")}',{MitaroVisitor.Creater(mcExp.Object, this.dbType, string.Empty).Visit()})>0");
+                            this.Sql.Append($"CharIndex('{MitaroVisitor.Creater(mcExp.Arguments[0], this.dbType, string.Empty).Visit()[1..^1]}',{MitaroVisitor.Creater(mcExp.Object, this.dbType, string.Empty).Visit()})>0");
                         }
                     }
                     else
                     {
-                        this.Sql.Append($"{MitaroVisitor.Creater(mcExp.Object, this.dbType, string.Empty).Visit()} {(notEquals ? "Not Like" : "Like")} '%{MitaroVisitor.Creater(mcExp.Arguments[0], this.dbType, string.Empty).Visit().Replace("'", "")}%'");
+                        this.Sql.Append($"{MitaroVisitor.Creater(mcExp.Object, this.dbType, string.Empty).Visit()} {(notEquals ? "Not Like" : "Like")} '%{MitaroVisitor.Creater(mcExp.Arguments[0], this.dbType, string.Empty).Visit()[1..^1]}%'");
                     }
                     break;
 
@@ -171,15 +176,15 @@ namespace TorvaLin.Sql.Expressions
                         }
                         else
                         {
-                            this.Sql.Append(mcExp.Arguments[0].ToString());
+                            this.Sql.Append(MitaroVisitor.Creater(mcExp.Arguments[0], dbType).Visit());
                         }
                     }
                     else
                     {
-                        this.Sql.Append(mcExp.Arguments[0].ToString());
+                        this.Sql.Append(MitaroVisitor.Creater(mcExp.Arguments[0], dbType).Visit());
                     }
                     break;
-                default: this.Sql.Append(""); break;
+                default: throw new MitaroException("unsupported method in condition: " + mcExp.Method.Name);
             }
 
             return this.Sql.ToString().Trim();

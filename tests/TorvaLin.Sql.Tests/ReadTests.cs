@@ -97,6 +97,24 @@ namespace TorvaLin.Sql.Tests
         }
 
         [Fact]
+        public void FiltersWriteLiteralsNullsSumsAndCapturedValuesAsValues()
+        {
+            var ctx = Db.Open("DROP TABLE IF EXISTS Reading",
+                "CREATE TABLE Reading (Id int AUTO_INCREMENT PRIMARY KEY, Label varchar(20) NULL, Amount decimal(10,2) NOT NULL, " +
+                "Active tinyint(1) NOT NULL, Taken datetime NULL)",
+                "INSERT INTO Reading (Label, Amount, Active) VALUES ('O''Neil', 1, 1), ('ONeil', 2, 0), (NULL, 3, 1)");
+            string none = null;
+            long one = 1, two = 2;
+            bool off = false;
+            Assert.Equal(2, ctx.Count<Reading>(x => x.Active == true));
+            Assert.Equal((1, 2), (ctx.Count<Reading>(x => x.Label == null), ctx.Count<Reading>(x => x.Label != none)));
+            Assert.Equal(3m, ctx.Find<Reading>(x => x.Id == one + two).Amount);
+            Assert.Equal(0, ctx.Count<Reading>(x => x.Active && off));
+            Assert.Equal(new[] { "O'Neil" }, ctx.FindList<Reading>(x => x.Label.Contains("O'N")).Select(x => x.Label));
+            Assert.Throws<MitaroException>(() => ctx.Delete<Reading>(x => x.Label.StartsWith("O")));
+        }
+
+        [Fact]
         public void MultiplicityOnAnIntColumnCountsRepeatedValues()
         {
             var ctx = Db.Open(Tables.Ticket);

@@ -33,6 +33,7 @@ namespace TorvaLin.Sql.Tests
             Assert.Equal("Select Count(*) From \"Product\" Where Name='O''Neil'", oracle.GetCount<Product>(x => x.Name == "O'Neil"));
             Assert.Equal("Select Count(*) From [Reading] Where (Active=1 And Active=0)", sqlServer.GetCount<Reading>(x => x.Active == active && !x.Active));
             Assert.Equal("Select Count(*) From \"Reading\" Where Active=1", oracle.GetCount<Reading>(x => x.Active));
+            Assert.Equal("Select Count(*) From [Reading] Where Active<>1", sqlServer.GetCount<Reading>(x => x.Active != true));
             Assert.Equal("Select Count(*) From [Product] Where CharIndex('en',Name)>0", sqlServer.GetCount<Product>(x => x.Name.Contains("en")));
             Assert.Equal("Select Count(*) From \"Product\" Where Name Not Like '%en%'", oracle.GetCount<Product>(x => !x.Name.Contains("en")));
 
