@@ -6,7 +6,7 @@ namespace TorvaLin.Sql.Caches
 {
     /// <summary>
     /// Cache of chosen entity properties. The key is a string such as "001", and T picks the cached
-    /// entity type.
+    /// entity type; a key of several properties joins their values, in name order, with "|".
     /// </summary>
     public interface IMitaroCache
     {

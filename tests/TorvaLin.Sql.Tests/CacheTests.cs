@@ -8,8 +8,15 @@ namespace TorvaLin.Sql.Tests
     {
         public string Code { get; set; }
         public string Name { get; set; }
-        public int Digits { get; set; }
+        public short Digits { get; set; }
         public decimal Rate { get; set; }
+    }
+
+    public class Pair
+    {
+        public int A { get; set; }
+        public int B { get; set; }
+        public string Label { get; set; }
     }
 
     public class CacheTests
@@ -17,7 +24,7 @@ namespace TorvaLin.Sql.Tests
         private static readonly string[] Table =
         {
             "DROP TABLE IF EXISTS Currency",
-            "CREATE TABLE Currency (Code char(3) PRIMARY KEY, Name varchar(20) NOT NULL, Digits int NOT NULL, Rate decimal(10,4) NOT NULL)",
+            "CREATE TABLE Currency (Code char(3) PRIMARY KEY, Name varchar(20) NOT NULL, Digits smallint NOT NULL, Rate decimal(10,4) NOT NULL)",
             "INSERT INTO Currency VALUES ('EUR', 'Euro', 2, 1.0000), ('JPY', 'Yen', 0, 0.0061), ('OLD', 'Gone', 2, 0.5000)",
         };
 
@@ -44,6 +51,22 @@ namespace TorvaLin.Sql.Tests
             cache.Remove(new Currency { Code = "JPY" });
             Assert.Equal(new[] { ("EUR", "Euro 2"), ("USD", "Dollar") },
                 cache.GetList<Currency>().Select(x => (x.Code, x.Name)).OrderBy(x => x.Code));
+        }
+
+        [Fact]
+        public void KeysOfSeveralPropertiesKeepTheirRowsApart()
+        {
+            Db.Open(new[]
+            {
+                "DROP TABLE IF EXISTS Pair",
+                "CREATE TABLE Pair (A int NOT NULL, B int NOT NULL, Label varchar(5) NOT NULL)",
+                "INSERT INTO Pair VALUES (1, 23, 'x'), (12, 3, 'y')",
+            }, m =>
+            {
+                m.SetCache(true);
+                m.AddCache(new CacheSet<Pair>(x => x.A, true).Add(x => x.B, true).Add(x => x.Label));
+            }, out IMitaroCache cache);
+            Assert.Equal(("x", "y"), (cache.Get<Pair>("1|23").Label, cache.Get<Pair>("12|3").Label));
         }
 
         [Fact]

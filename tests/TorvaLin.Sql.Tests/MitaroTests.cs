@@ -1,4 +1,6 @@
+using System.Linq.Expressions;
 using TorvaLin.Sql.Domains;
+using TorvaLin.Sql.Expressions;
 using Xunit;
 
 namespace TorvaLin.Sql.Tests
@@ -41,6 +43,8 @@ namespace TorvaLin.Sql.Tests
             byRank.AddFilter("Rank", "3", typeof(int));
             byRank.Init(out var ctx2, out _);
             Assert.Equal(3, ctx2.FindList<Ticket>().Count);
+            var page = ctx.FindList(new List<Expression<Func<Ticket, bool>>> { x => x.Rank == 3 }, new OrderExp<Ticket>(x => x.Id, true), 1, 10, out _);
+            Assert.Equal(new[] { "t1", "t1" }, page.Select(x => x.Tenant));
         }
 
         [Fact]
@@ -48,7 +52,7 @@ namespace TorvaLin.Sql.Tests
         {
             Db.Open("DROP TABLE IF EXISTS Gadget", "DROP TABLE IF EXISTS Widget",
                 "CREATE TABLE Gadget (Id int AUTO_INCREMENT PRIMARY KEY, Name varchar(20), Price decimal(10,2), Active bit, " +
-                "Made datetime, Day date, Ratio double, Notes longtext)",
+                "Made datetime, Day date, Ratio double, Notes longtext, Big bigint, Memo varchar(40000) CHARACTER SET latin1)",
                 "CREATE TABLE Widget (Id int PRIMARY KEY, Label varchar(10))");
             IMitaro mitaro = new Mitaro(DataBaseType.MySQL, Db.ConnectionString);
             mitaro.Init(out _, out _);
@@ -57,6 +61,7 @@ namespace TorvaLin.Sql.Tests
             mitaro.ToEntity("Shop.Entities", folder, false);
             Assert.True(File.Exists(Path.Combine(folder, "Gadget.cs")));
             Assert.Contains("public Double Ratio", File.ReadAllText(Path.Combine(folder, "Gadget.cs")));
+            Assert.Contains("public long Big", File.ReadAllText(Path.Combine(folder, "Gadget.cs")));
             Assert.True(File.Exists(Path.Combine(folder, "WidgetQuery.cs")));
             var error = Assert.Throws<MitaroException>(() => mitaro.ToEntity("Shop.Entities", folder, false));
             Assert.StartsWith("the file: ", error.Message);

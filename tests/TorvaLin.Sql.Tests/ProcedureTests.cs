@@ -25,10 +25,13 @@ namespace TorvaLin.Sql.Tests
                 "CREATE PROCEDURE Cleanup() DELETE FROM Category WHERE Code LIKE 'X%'",
                 "DROP PROCEDURE IF EXISTS AddCategory",
                 "CREATE PROCEDURE AddCategory(IN code varchar(10), IN title varchar(50)) INSERT INTO Category VALUES (code, title)",
+                "DROP PROCEDURE IF EXISTS Twice",
+                "CREATE PROCEDURE Twice(INOUT n int, IN note mediumtext) SET n = n * 2 + LENGTH(note)",
             }).ToArray());
 
             Assert.Equal(3, Convert.ToInt32(Assert.Single(ctx.ExecProcedure("RaisePrice", new object[] { 10, 0 }, true))));
             Assert.Equal(3.30m, ctx.Sum<Product>(x => x.Price, x => x.Name == "pad"));
+            Assert.Equal(42, Convert.ToInt32(Assert.Single(ctx.ExecProcedure("Twice", new object[] { 20, "ab" }, true))));
             ctx.ExecProcedure("Cleanup");
             ctx.ExecProcedure("AddCategory", new object[] { "E05", "Music" }, false);
             Assert.Equal(new[] { ("E05", "Music") }, ctx.FindList<Category>().Select(x => (x.Code, x.Title)));

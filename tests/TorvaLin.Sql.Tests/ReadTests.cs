@@ -45,6 +45,9 @@ namespace TorvaLin.Sql.Tests
             page = ctx.FindList(all, byName, new Concern<Product>(x => x.Name), 1, 1, out total);
             Assert.Equal(("ink", 0), (Assert.Single(page).Name, page[0].Stock));
 
+            page = ctx.FindList(new List<Expression<Func<Product, bool>>>(), byName, 1, 2, out total);
+            Assert.Equal(new[] { "ink", "pad" }, page.Select(x => x.Name));
+
             var none = ctx.FindList(new List<Expression<Func<Product, bool>>> { x => x.Stock > 100 }, byName, 1, 2, out total);
             Assert.Equal(0, total);
             Assert.Empty(none);
@@ -61,6 +64,7 @@ namespace TorvaLin.Sql.Tests
             Assert.Equal(10m, ctx.Sum<Ticket>(x => x.Rank));
             Assert.Equal(7m, ctx.Sum<Ticket>(x => x.Rank, x => x.Tenant == "t1"));
             Assert.Equal(3m, ctx.Sum("Select Sum(`Rank`) From Ticket Where Tenant = 't2'"));
+            Assert.Null(ctx.Sum<Ticket>(x => x.Rank, x => x.Tenant == "t3"));
             Assert.Equal(("3", "1"), (ctx.Max<Ticket>(x => x.Rank), ctx.Min<Ticket>(x => x.Rank)));
             Assert.Equal(("1", "3"), (ctx.Max<Ticket>(x => x.Rank, x => x.Rank < 3), ctx.Min<Ticket>(x => x.Rank, x => x.Tenant == "t2")));
             Assert.True(ctx.Exists<Ticket>(x => x.Tenant == "t2"));

@@ -12,6 +12,19 @@ namespace TorvaLin.Sql.Tests
         public int Weight { get; set; }
     }
 
+    public class Order
+    {
+        public int Id { get; set; }
+        public string Item { get; set; }
+        public string Note { get; set; }
+    }
+
+    public class Memo
+    {
+        public string Body { get; set; }
+        public int Weight { get; set; }
+    }
+
     public class WriteTests
     {
         [Fact]
@@ -55,6 +68,26 @@ namespace TorvaLin.Sql.Tests
             var moved = ctx.Find<Product>(x => x.Name == "pen");
             Assert.Equal((pen.Id + 100, 7), (moved.Id, moved.Stock));
             Assert.Equal(new[] { ("b", 9) }, ctx.FindList<Tag>().Select(x => (x.Name, x.Weight)));
+        }
+
+        [Fact]
+        public void ReservedTableNamesNullValuesAndKeylessRowsAreWritten()
+        {
+            var ctx = Db.Open("DROP TABLE IF EXISTS `Order`", "DROP TABLE IF EXISTS Memo",
+                "CREATE TABLE `Order` (Id int AUTO_INCREMENT PRIMARY KEY, Item varchar(10) NOT NULL, Note varchar(10) NULL)",
+                "CREATE TABLE Memo (Body varchar(10) NULL, Weight int NOT NULL)",
+                "INSERT INTO Memo VALUES ('a', 1), (NULL, 2)");
+            var order = new Order { Item = "pen", Note = "n" };
+            ctx.Add(order);
+            ctx.Flush();
+            order.Item = "ink";
+            ctx.Update(order, new Concern<Order>(x => x.Item));
+            ctx.Update(new PropertyValues<Order>(x => x.Note, null), x => x.Id == order.Id);
+            ctx.Delete(new Memo { Body = null, Weight = 2 });
+            ctx.Flush();
+
+            Assert.Equal(("ink", null), (ctx.Find<Order>(x => x.Id == order.Id).Item, ctx.Find<Order>(x => x.Id == order.Id).Note));
+            Assert.Equal(new[] { "a" }, ctx.FindList<Memo>().Select(x => x.Body));
         }
 
         [Fact]

@@ -20,9 +20,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
             // Builds a plain class with one auto-property per column, in column order; the class
             // name is the table name as given, so it must already be a valid C# identifier.
             var sb = new StringBuilder();
-            // The "hh" format is a 12-hour clock with no AM/PM, so a morning and an evening run
-            // show the same stamp.
-            sb.AppendFormat("/*Create by TorvaLin.Sql {0} */\r\n", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
+            sb.AppendFormat("/*Create by TorvaLin.Sql {0} */\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             sb.AppendFormat("namespace {0} \r\n {{ \r\n", fullNamespace);
             sb.AppendFormat("\tpublic class  {0} \r\n \t{{ \r\n", tableInfo.Name);
             foreach (var column in tableInfo.Columns)
@@ -42,7 +40,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         public static string CreateQueryEntity(string fullNamespace, TableInfo tableInfo)
         {
             var sb = new StringBuilder();
-            sb.AppendFormat("/*Create by TorvaLin.Sql {0} */\r\n", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
+            sb.AppendFormat("/*Create by TorvaLin.Sql {0} */\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             sb.AppendFormat("namespace {0} \r\n {{ \r\n", fullNamespace);
             sb.AppendFormat("\tpublic class  {0} \r\n \t{{ \r\n", tableInfo.Name + "Query");
             foreach (var column in tableInfo.Columns)
@@ -80,9 +78,9 @@ namespace TorvaLin.Sql.DataAccess.MySQL
             sb.Append("\t\t/// </summary> \r\n");
             var sqlType = TypeMapper.GetSqlType(columnInfo.Type, DataBaseType.MySQL);
             string vType = sqlType.Name;
-            // Int16 and Int64 are both written as "int", so a bigint column yields an int property
-            // that cannot hold values beyond Int32.
-            if (vType.Equals("Int16") || vType.Equals("Int32") || vType.Equals("Int64")) vType = "int";
+            // Int16 is written as "int" and Int64 as "long".
+            if (vType.Equals("Int16") || vType.Equals("Int32")) vType = "int";
+            else if (vType.Equals("Int64")) vType = "long";
             else if (vType.Equals("String")) vType = "string";
             else if (vType.Equals("Boolean")) vType = "bool";
             // Other CLR types such as Decimal or DateTime keep their framework name, which still
@@ -120,14 +118,8 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         {
             string dataType = dr.GetString("TypeName");
             // Text and blob types report no usable length, so their length is set to 0 instead of
-            // being read.
-            int typeLength = dataType.Equals("text") || dataType.Equals("longtext") || dataType.Equals("blob") || dataType.Equals("longblob") || dataType.Equals("mediumtext") ? 0 : dr.GetInt16("TypeLength");
-            if (dataType.Equals("char") || dataType.Equals("varchar"))
-            {
-                // The stored length is divided by 3, treating it as bytes at three bytes per
-                // character; for example varchar(50) reported as 150 becomes 50.
-                if (typeLength > 0) typeLength = typeLength / 3;
-            }
+            // being read; other lengths, in characters, can pass Int16 and are capped at Int32.
+            int typeLength = dataType.Equals("text") || dataType.Equals("longtext") || dataType.Equals("blob") || dataType.Equals("longblob") || dataType.Equals("mediumtext") ? 0 : (int)Math.Min(dr.GetInt64("TypeLength"), int.MaxValue);
             var col = new ColumnInfo
             {
                 Name = dr.GetString("ColumnName"),
@@ -152,7 +144,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                 Name = name,
                 Type = dr.GetString("DataType"),
                 IsNullable = false,
-                IsOutput = dr.GetString("IsOutput").Equals("OUT"),
+                IsOutput = dr.GetString("IsOutput").EndsWith("OUT"),
                 Length = typeLength,
                 OrderIndex = orderIndex
             };

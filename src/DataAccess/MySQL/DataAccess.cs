@@ -92,7 +92,8 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                     if (instances.TryDequeue(out var item))
                     {
                         MySqlCommand cmd;
-                        if ((item.Action == Actions.Add || item.Action == Actions.Update))
+                        // A delete of a type without keys matches every property, so all are bound.
+                        if ((item.Action == Actions.Add || item.Action == Actions.Update || item.Action == Actions.Delete && !item.Keys.HasValue()))
                         {
                             cmd = CommonFactory.CreateCommand(con, trans, item.SqlText, item.Data);
                         }
@@ -124,6 +125,9 @@ namespace TorvaLin.Sql.DataAccess.MySQL
             catch (Exception ex)
             {
                 if (trans != null) trans.Rollback();
+                // After a failure the queue is emptied, so the entities that were not run are
+                // discarded, not retried; writes queued while a commit succeeds stay queued.
+                if (!instances.IsEmpty) instances.Clear();
                 throw new MitaroException(ex.Message);
             }
             finally
@@ -137,9 +141,6 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                     con.Close();
                     con.Dispose();
                 }
-                // The queue is always left empty, so after a failure the entities that were not
-                // run are discarded, not retried.
-                if (!instances.IsEmpty) instances.Clear();
             }
         }
 

@@ -98,11 +98,13 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         private string GetKeyValue(TypeSet typeSet, object data)
         {
             var sb = new StringBuilder();
-            // Key values are joined in name order with no separator; for example keys A=1 and B=23
-            // give "123", the same as A=12 and B=3, so such keys collide.
+            // Key values are joined in name order with "|"; for example keys A=1 and B=23 give
+            // "1|23", and A=12 and B=3 give "12|3".
+            int i = 0;
             foreach (var key in typeSet.Keys.OrderBy(k => k))
             {
-                sb.AppendFormat("{0}", EmitFunc.GetValue(data, key));
+                sb.AppendFormat("{0}{1}", i > 0 ? "|" : "", EmitFunc.GetValue(data, key));
+                i++;
             }
             return sb.ToString();
         }
@@ -138,12 +140,13 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                     ReferType = type,
                     Data = data,
                 };
-                // An update is a remove followed by an add, so a concurrent reader can briefly
-                // miss the key; updating a missing key throws.
-                if (!_data[type].TryRemove(key, out CacheEntity tmp) || !_data[type].TryAdd(key, info))
+                // The entry is replaced in one step, so readers never miss the key; updating a
+                // missing key throws.
+                if (!_data[type].ContainsKey(key))
                 {
                     throw new MitaroException("update cache data error, type:" + type.Name + ", key:" + info.Key);
                 }
+                _data[type][key] = info;
             }
             else
             {
@@ -192,9 +195,8 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         public int? GetInt<T>(string key, Expression<Func<T, object>> property) where T : class
         {
             var obj = this.GetValue(key, property);
-            // This is an unboxing cast, so the stored value must be a boxed int exactly; for
-            // example a long or short throws InvalidCastException.
-            return obj != null ? (int?)(obj) : null;
+            // Any numeric type is converted, so a long or short value is read as an int.
+            return obj != null ? Convert.ToInt32(obj) : null;
         }
 
         public decimal? GetDecimal<T>(string key, Expression<Func<T, object>> property) where T : class

@@ -129,9 +129,9 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         public decimal? GetSum(string sql)
         {
             object value = GetValue(sql);
-            // Null gives a null sum instead of 0, so "no value" can be told apart from a zero
-            // total.
-            return value == null ? null : Convert.ToDecimal(value);
+            // Null, or the DBNull of a sum over no rows, gives a null sum instead of 0, so "no
+            // value" can be told apart from a zero total.
+            return value == null || value == DBNull.Value ? null : Convert.ToDecimal(value);
         }
         /// <summary>
         /// 获取最大值

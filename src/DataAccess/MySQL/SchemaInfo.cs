@@ -207,7 +207,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                                     {
                                         // The names are placed inside quotes to build an IN-style
                                         // list such as 'a','b'; the last comma is removed below.
-                                        builder.AppendFormat("'{0}',", table.Name);
+                                        builder.AppendFormat("'{0}',", MySqlHelper.EscapeString(table.Name));
                                     }
                                     builder.Remove(builder.Length - 1, 1);
                                     //获取表的基本信息
@@ -339,7 +339,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                                 // without parameters one row whose OrderIndex is NULL.
                                 int id = dr.GetInt32("ObjectId");
                                 bool noParameter = dr.IsDBNull(dr.GetOrdinal("OrderIndex"));
-                                int typeLength = noParameter ? -1 : dr.GetInt16("TypeLength");
+                                int typeLength = noParameter ? -1 : (int)Math.Min(dr.GetInt64("TypeLength"), int.MaxValue);
                                 int orderIndex = noParameter ? -1 : dr.GetInt32("OrderIndex");
                                 string procedureName = dr.GetString("Name");
                                 Procedure procedure = procedures.Where(x => x.Name == procedureName).FirstOrDefault();

@@ -200,7 +200,8 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         {
             string sortSql = GetOrderSql(orderExps);
             string limitSql = $"Limit {(pageIndex - 1) * pageSize}, {pageSize} ";
-            return $"Select {GetPropertys<T>()} From `{typeof(T).Name}` Where {GetWhere(exp)} {sortSql} {limitSql}";
+            string whereSql = GetFilter(GetWhere(exp));
+            return $"Select {GetPropertys<T>()} From `{typeof(T).Name}` {(!string.IsNullOrEmpty(whereSql) ? "Where" : "")} {whereSql} {sortSql} {limitSql}";
         }
         /// <summary>
         /// 获取查询语句
@@ -209,7 +210,8 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         {
             string sortSql = GetOrderSql(orderExps);
             string limitSql = $"Limit {(pageIndex - 1) * pageSize}, {pageSize} ";
-            return $"Select {GetPropertys(properties, isIgnore)} From `{typeof(T).Name}` Where {GetWhere(exp)} {sortSql} {limitSql}";
+            string whereSql = GetFilter(GetWhere(exp));
+            return $"Select {GetPropertys(properties, isIgnore)} From `{typeof(T).Name}` {(!string.IsNullOrEmpty(whereSql) ? "Where" : "")} {whereSql} {sortSql} {limitSql}";
         }
         /// <summary>
         /// 过滤器生成
@@ -279,7 +281,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         public string GetUpdate<T>() where T : class
         {
             var type = typeof(T);
-            return $"Update {type.Name} Set {this.GetPropertys(type)} ";
+            return $"Update `{type.Name}` Set {this.GetPropertys(type)} ";
         }
         /// <summary>
         /// 返回泛型实体的更新语句
@@ -288,7 +290,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         {
             var type = typeof(T);
             StringBuilder sb = new StringBuilder();
-            sb.AppendFormat("Update {0} Set {1} Where", type.Name, string.Join(",", TypeFunc.GetNames(concern.Exps).Select(n => $"`{n}`=@{n}")));
+            sb.AppendFormat("Update `{0}` Set {1} Where", type.Name, string.Join(",", TypeFunc.GetNames(concern.Exps).Select(n => $"`{n}`=@{n}")));
             int i = 0;
             var keys = _typeKeys.GetKey(type);
             foreach (var key in keys)
@@ -304,7 +306,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         public string GetUpdate<T>(System.Linq.Expressions.Expression<System.Func<T, bool>> exp) where T : class
         {
             var type = typeof(T);
-            return $"Update {type.Name} Set {this.GetPropertys(type)} Where {MitaroVisitor.Creater(exp, DataBaseType.MySQL).Visit()}";
+            return $"Update `{type.Name}` Set {this.GetPropertys(type)} Where {MitaroVisitor.Creater(exp, DataBaseType.MySQL).Visit()}";
         }
         public string GetUpdate<T>(PropertyValues<T> propertyValues, System.Linq.Expressions.Expression<System.Func<T, bool>> exp) where T : class
         {
@@ -312,7 +314,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
             sb.AppendFormat(" Update `{0}` Set ", typeof(T).Name);
             foreach (var item in propertyValues.Values)
             {
-                sb.AppendFormat("`{0}`='{1}',", TypeFunc.GetName(item.Property), MySql.Data.MySqlClient.MySqlHelper.EscapeString(Convert.ToString(item.Value)));
+                sb.AppendFormat("`{0}`={1},", TypeFunc.GetName(item.Property), item.Value == null ? "NULL" : "'" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(Convert.ToString(item.Value)) + "'");
             }
             sb.Remove(sb.Length - 1, 1);
             sb.AppendFormat(" Where {0}", MitaroVisitor.Creater(exp, DataBaseType.MySQL).Visit());
@@ -324,7 +326,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         public string GetInsert(Type type)
         {
             GetPropertys(type, out string propertys, out string values);
-            return $"Insert Into {type.Name} ({propertys}) Values ({values})";
+            return $"Insert Into `{type.Name}` ({propertys}) Values ({values})";
         }
         /// <summary>
         /// 返回插入语句
@@ -333,7 +335,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         {
             var type = typeof(T);
             GetPropertys(type, out string propertys, out string values);
-            return $"Insert Into {type.Name} ({propertys}) Values ({values})";
+            return $"Insert Into `{type.Name}` ({propertys}) Values ({values})";
         }
         /// <summary>
         /// 返回删除语句
@@ -356,7 +358,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
                 PropertyInfo[] properties = type.GetProperties();
                 foreach (PropertyInfo p in properties)
                 {
-                    sb.AppendFormat("{0}`{1}`=@{1}", i > 0 ? " And " : "", p.Name);
+                    sb.AppendFormat("{0}`{1}`<=>@{1}", i > 0 ? " And " : "", p.Name);
                     i++;
                 }
             }
