@@ -35,6 +35,8 @@ namespace TorvaLin.Sql.Tests
             Assert.Equal("Select Count(*) From \"Reading\" Where Active=1", oracle.GetCount<Reading>(x => x.Active));
             Assert.Equal("Select Count(*) From [Reading] Where Active<>1", sqlServer.GetCount<Reading>(x => x.Active != true));
             Assert.Equal("Select Count(*) From [Product] Where CharIndex('en',Name)>0", sqlServer.GetCount<Product>(x => x.Name.Contains("en")));
+            Assert.Equal("Select dt.* From(Select 'Name' As FieldName, cast(Name as nvarchar(max)) As FieldValue,  cast(Count(*) as bigint) As [Count] From Product Group By Name ) dt Where dt.[Count]>1",
+                sqlServer.GetMultiplicity<Product>(x => x.Name));
             Assert.Equal("Select Count(*) From \"Product\" Where Name Not Like '%en%'", oracle.GetCount<Product>(x => !x.Name.Contains("en")));
 
             var stocked = new List<Expression<Func<Product, bool>>> { x => x.Stock > 3 };
@@ -50,15 +52,17 @@ namespace TorvaLin.Sql.Tests
         {
             var (sqlServer, oracle) = Statements();
             var p = new Product();
-            Assert.Equal("Insert Into Product ([Id],[Name],[Stock],[Price],[Created]) Values (@Id,@Name,@Stock,@Price,@Created)",
+            Assert.Equal("Insert Into [Product] ([Id],[Name],[Stock],[Price],[Created]) Values (@Id,@Name,@Stock,@Price,@Created)",
                 sqlServer.CreateMitaroEntity(p, Actions.Add).SqlText);
             Assert.Equal("Insert Into Product (\"Id\",\"Name\",\"Stock\",\"Price\",\"Created\") Values (:Id,:Name,:Stock,:Price,:Created)",
                 oracle.CreateMitaroEntity(p, Actions.Add).SqlText);
-            Assert.Equal("Update Product Set [Id]=@Id,[Name]=@Name,[Stock]=@Stock,[Price]=@Price,[Created]=@Created Where [Id]=@Id",
+            Assert.Equal("Update [Product] Set [Id]=@Id,[Name]=@Name,[Stock]=@Stock,[Price]=@Price,[Created]=@Created Where [Id]=@Id",
                 sqlServer.CreateMitaroEntity(p, Actions.Update).SqlText);
             Assert.Equal("Update \"Product\" Set \"Id\"=:Id,\"Name\"=:Name,\"Stock\"=:Stock,\"Price\"=:Price,\"Created\"=:Created Where\"Id\"=:Id",
                 oracle.CreateMitaroEntity(p, Actions.Update).SqlText);
             Assert.Equal("Delete From [Product] Where [Id]=@Id", sqlServer.CreateMitaroEntity(p, Actions.Delete).SqlText);
+            Assert.Equal("Delete From [Tag] Where ([Name]=@Name Or [Name] Is Null And @Name Is Null) And ([Weight]=@Weight Or [Weight] Is Null And @Weight Is Null)",
+                sqlServer.CreateMitaroEntity(new Tag(), Actions.Delete).SqlText);
             Assert.Equal("Delete From Product Where \"Id\"=:Id", oracle.CreateMitaroEntity(p, Actions.Delete).SqlText);
         }
 
@@ -67,6 +71,8 @@ namespace TorvaLin.Sql.Tests
         {
             var (sqlServer, oracle) = Statements(f => f.AddFilter("Tenant", "t'1", typeof(string)));
             Assert.Equal("Select [Id],[Tenant],[Rank] From [Ticket] Where Tenant='t''1'", sqlServer.GetSelect<Ticket>());
+            Assert.Equal("Select [Id],[Tenant],[Rank] From [Ticket] Where   Rank=3 And Tenant='t''1'  order by Id asc Offset 0 Row Fetch Next 10 Row Only",
+                sqlServer.GetSelect(new List<Expression<Func<Ticket, bool>>> { x => x.Rank == 3 }, new OrderExp<Ticket>(x => x.Id, true), 1, 10));
             Assert.Equal("Select \"Id\",\"Tenant\",\"Rank\" From \"Ticket\" Where Rank=3 And \"Tenant\"='t''1'",
                 oracle.GetSelect<Ticket>(x => x.Rank == 3));
         }
@@ -75,7 +81,7 @@ namespace TorvaLin.Sql.Tests
         public void UpdateWithConcernSetsOnlyTheNamedProperty()
         {
             var (sqlServer, oracle) = Statements();
-            Assert.Equal("Update Product Set [Stock]=@Stock Where [Id]=@Id", sqlServer.GetUpdate(new Concern<Product>(x => x.Stock)));
+            Assert.Equal("Update [Product] Set [Stock]=@Stock Where [Id]=@Id", sqlServer.GetUpdate(new Concern<Product>(x => x.Stock)));
             Assert.Equal("Update Product Set \"Stock\"=:Stock Where\"Id\"=:Id", oracle.GetUpdate(new Concern<Product>(x => x.Stock)));
         }
 

@@ -21,8 +21,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
         public static string CreateEntity(string fullNamespace, TableInfo tableInfo)
         {
             StringBuilder sb = new StringBuilder();
-            // The "hh" format is a 12-hour clock, so a 14:05 timestamp is written as 02:05.
-            sb.AppendFormat("/*Create by TorvaLin.Sql {0} */\r\n", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
+            sb.AppendFormat("/*Create by TorvaLin.Sql {0} */\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             sb.AppendFormat("namespace {0} \r\n {{ \r\n", fullNamespace);
             sb.AppendFormat("\tpublic class  {0} \r\n \t{{ \r\n", tableInfo.Name);
             foreach (var item in tableInfo.Columns)
@@ -37,7 +36,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
         public static string CreateQueryEntity(string fullNamespace, TableInfo tableInfo)
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendFormat("/*Create by TorvaLin.Sql {0} */\r\n", DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
+            sb.AppendFormat("/*Create by TorvaLin.Sql {0} */\r\n", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
             sb.AppendFormat("namespace {0} \r\n {{ \r\n", fullNamespace);
             sb.AppendFormat("\tpublic class  {0} \r\n \t{{ \r\n", tableInfo.Name + "Query");
             foreach (var item in tableInfo.Columns)
@@ -79,11 +78,14 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
             sb.AppendFormat("\t\t/// {0} \r\n", string.IsNullOrEmpty(columnInfo.Descreption) ? columnInfo.Name : columnInfo.Descreption);
             sb.Append("\t\t/// </summary> \r\n");
             var name = TypeMapper.GetSqlType(columnInfo.Type, DataBaseType.SqlServer).Name;
-            // Int16 and Int64 are also written as "int", so smallint and bigint columns are
-            // declared as int in the generated source.
-            if (name.Equals("Int16") || name.Equals("Int32") || name.Equals("Int64"))
+            // Int16 is also written as "int", and Int64 as "long".
+            if (name.Equals("Int16") || name.Equals("Int32"))
             {
                 name = "int";
+            }
+            else if (name.Equals("Int64"))
+            {
+                name = "long";
             }
             else if (name.Equals("String"))
             {

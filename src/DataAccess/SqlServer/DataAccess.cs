@@ -94,7 +94,8 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
                     if (instances.TryDequeue(out var item))
                     {
                         SqlCommand sqlCommand;
-                        if (item.Action == Actions.Add || item.Action == Actions.Update)
+                        // A delete of a type without keys matches every property, so all are bound.
+                        if (item.Action == Actions.Add || item.Action == Actions.Update || item.Action == Actions.Delete && !item.Keys.HasValue())
                         {
                             sqlCommand = CommonFactory.CreateCommand(sqlConnection, sqlTransaction, item.SqlText, item.Data);
                         }
@@ -123,6 +124,12 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
                 {
                     sqlTransaction.Rollback();
                 }
+                // The queue is cleared after a failure, so entities not yet run are discarded, not
+                // retried; writes queued while a commit succeeds stay queued.
+                if (!instances.IsEmpty)
+                {
+                    instances.Clear();
+                }
                 throw new MitaroException("data commit error, msg:" + ex.Message);
             }
             finally
@@ -132,12 +139,6 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
                 {
                     sqlConnection.Close();
                     sqlConnection.Dispose();
-                }
-                // The queue is cleared even after a failure, so entities not yet run are
-                // discarded, not retried.
-                if (!instances.IsEmpty)
-                {
-                    instances.Clear();
                 }
             }
         }

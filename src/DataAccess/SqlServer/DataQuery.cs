@@ -116,13 +116,13 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
         }
 
         /// <summary>
-        /// Null means the query returned no rows. SUM over no matching rows gives DBNull, which is
-        /// not null and is passed to Convert.ToDecimal.
+        /// Null means the query returned no rows. SUM over no matching rows gives DBNull, which
+        /// also gives null.
         /// </summary>
         public decimal? GetSum(string sql)
         {
             object obj = GetValue(sql);
-            if (obj != null)
+            if (obj != null && obj != DBNull.Value)
                 return Convert.ToDecimal(obj);
             return null;
         }

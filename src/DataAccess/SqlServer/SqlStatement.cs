@@ -118,9 +118,9 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
             StringBuilder sb = new StringBuilder();
             sb.Append("Select dt.* From(");
             // The field name goes in twice: once quoted as a literal label and once as the grouped
-            // column. Values are cast to nvarchar so fields of any type share one result shape,
+            // column. Values are cast to nvarchar(max) so fields of any type share one result shape,
             // and the count is cast to bigint so readers get one fixed type.
-            sb.AppendFormat("Select '{0}' As FieldName, cast({0} as nvarchar) As FieldValue,  cast(Count(*) as bigint) As [Count] From {1} Group By {0} ", name, typeof(T).Name);
+            sb.AppendFormat("Select '{0}' As FieldName, cast({0} as nvarchar(max)) As FieldValue,  cast(Count(*) as bigint) As [Count] From {1} Group By {0} ", name, typeof(T).Name);
             // Only groups whose value occurs more than once are kept, so a field with all distinct
             // values returns no rows.
             sb.Append(") dt Where dt.[Count]>1");
@@ -133,7 +133,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
             string name = TypeFunc.GetName(property);
             StringBuilder sb = new StringBuilder();
             sb.Append("Select dt.* From(");
-            sb.AppendFormat("Select '{0}' As FieldName, cast({0} as nvarchar) As FieldValue,  cast(Count(*) as bigint) As [Count] From {1} Where {2} Group By {0}", name, typeof(T).Name, MitaroVisitor.Creater(exp, DataBaseType.SqlServer).Visit());
+            sb.AppendFormat("Select '{0}' As FieldName, cast({0} as nvarchar(max)) As FieldValue,  cast(Count(*) as bigint) As [Count] From {1} Where {2} Group By {0}", name, typeof(T).Name, MitaroVisitor.Creater(exp, DataBaseType.SqlServer).Visit());
             sb.Append(") dt Where dt.[Count]>1");
             return sb.ToString();
         }
@@ -175,21 +175,21 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
         /// <summary> 获取查询语句 </summary>
         public string GetSelect<T>(List<Expression<Func<T, bool>>> exp, OrderExp<T> orderExps, int pageIndex, int pageSize) where T : class
         {
-            string w = GetWhere(exp);
+            string w = GetFilter(GetWhere(exp));
             string o = GetOrderSql(orderExps);
             // Pages start at 1: pageIndex 3 with pageSize 20 gives "Offset 40 Row Fetch Next 20
             // Row Only". SQL Server accepts Offset/Fetch only after an Order By, so orderExps
             // needs at least one entry.
             string p = $"Offset {(pageIndex - 1) * pageSize} Row Fetch Next {pageSize} Row Only";
             // GetWhere starts its text with a space, so "Where {w}" still reads correctly; global
-            // filters are not applied on this paged path.
+            // filters follow the conditions, or stand alone.
             return string.IsNullOrEmpty(w) ? $"Select {GetPropertys<T>(true)} From [{typeof(T).Name}] {o} {p}" : $"Select {GetPropertys<T>(true)} From [{typeof(T).Name}] Where {w} {o} {p}";
         }
 
         /// <summary> 获取查询语句 </summary>
         public string GetSelect<T>(List<Expression<Func<T, bool>>> exp, OrderExp<T> orderExps, int pageIndex, int pageSize, List<Expression<Func<T, object>>> properties, bool isIgnore) where T : class
         {
-            string w = GetWhere(exp);
+            string w = GetFilter(GetWhere(exp));
             string o = GetOrderSql(orderExps);
             string p = $"Offset {(pageIndex - 1) * pageSize} Row Fetch Next {pageSize} Row Only";
             return string.IsNullOrEmpty(w) 
@@ -248,7 +248,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
             StringBuilder sb = new StringBuilder();
             // Every property that is not a computed column is set, and the row is matched on the
             // key columns from _typeKeys; if a type has no keys the text ends in a bare "Where ".
-            sb.AppendFormat("Update {0} Set {1} Where ", type.Name, GetPropertys(type));
+            sb.AppendFormat("Update [{0}] Set {1} Where ", type.Name, GetPropertys(type));
             int index = 0;
             foreach (string key in _typeKeys.GetKey(type))
             {
@@ -272,7 +272,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
             StringBuilder sb = new StringBuilder();
             // Only the properties named in the concern are set, and computed columns are still
             // skipped even if they are named.
-            sb.AppendFormat("Update {0} Set {1} Where ", type.Name, GetPropertys(concern));
+            sb.AppendFormat("Update [{0}] Set {1} Where ", type.Name, GetPropertys(concern));
             int index = 0;
             foreach (string key in _typeKeys.GetKey(type))
             {
@@ -286,7 +286,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
         public string GetUpdate<T>(Expression<Func<T, bool>> exp) where T : class
         {
             Type type = typeof(T);
-            return $"Update {type.Name} Set {GetPropertys(type)} Where {MitaroVisitor.Creater(exp, DataBaseType.SqlServer).Visit()}";
+            return $"Update [{type.Name}] Set {GetPropertys(type)} Where {MitaroVisitor.Creater(exp, DataBaseType.SqlServer).Visit()}";
         }
 
         /// <summary> 修改条件 </summary>
@@ -309,7 +309,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
         public string GetInsert(Type type)
         {
             GetPropertys(type, out string propertys, out string values);
-            return $"Insert Into {type.Name} ({propertys}) Values ({values})";
+            return $"Insert Into [{type.Name}] ({propertys}) Values ({values})";
         }
 
         /// <summary> 添加 </summary>
@@ -317,7 +317,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
         {
             Type t = typeof(T);
             GetPropertys(t, out string propertys, out string values);
-            return $"Insert Into {t.Name} ({propertys}) Values ({values})";
+            return $"Insert Into [{t.Name}] ({propertys}) Values ({values})";
         }
 
         /// <summary> 删除 </summary>
@@ -327,7 +327,8 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
             sb.AppendFormat("Delete From [{0}] Where ", type.Name);
             int index = 0;
             // When keys are given the row is matched on them; otherwise every public property
-            // becomes part of the match, so the row must equal the entity in every column.
+            // becomes part of the match, so the row must equal the entity in every column, where
+            // a null matches a null.
             if (keys.HasValue())
             {//存在指定的字段
                 foreach (string key in keys)
@@ -340,7 +341,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
             {//指定所有
                 foreach (var p in type.GetProperties())
                 {
-                    sb.AppendFormat("{0}[{1}]=@{1}", index > 0 ? " And " : "", p.Name);
+                    sb.AppendFormat("{0}([{1}]=@{1} Or [{1}] Is Null And @{1} Is Null)", index > 0 ? " And " : "", p.Name);
                     index++;
                 }
             }
@@ -353,7 +354,7 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
             string s = MitaroVisitor.Creater(exp, DataBaseType.SqlServer).Visit();
             // An empty visited condition turns this into a delete with no Where, which removes
             // every row in the table.
-            return string.IsNullOrEmpty(s) ? "Delete From " + typeof(T).Name + " " : "Delete From [" + typeof(T).Name + "] Where " + s;
+            return string.IsNullOrEmpty(s) ? "Delete From [" + typeof(T).Name + "] " : "Delete From [" + typeof(T).Name + "] Where " + s;
         }
 
         /// <summary> 获取Order SQL </summary>
@@ -384,9 +385,9 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
             sb.Append("b.is_computed as IsComputed ");
             sb.Append("From sys.objects a ");
             sb.Append("Left Join sys.columns b On a.object_id= b.object_id ");
-            // The join uses index_id = column_id, which links a column to the index whose id
-            // equals its ordinal; IsPrimary and IsUnique depend on that pairing.
-            sb.Append("Left Join sys.indexes c On a.object_id = c.object_id And c.index_id=b.column_id ");
+            // Each column takes the flags of one index that holds it, its primary key before a
+            // unique index; IsPrimary and IsUnique depend on that pairing.
+            sb.Append("Outer Apply (Select Top 1 i.is_primary_key, i.is_unique From sys.index_columns ic Join sys.indexes i On i.object_id=ic.object_id And i.index_id=ic.index_id Where ic.object_id=b.object_id And ic.column_id=b.column_id Order By i.is_primary_key Desc, i.is_unique Desc) c ");
             sb.Append("Left Join sys.types d on d.system_type_id=b.system_type_id And d.user_type_id=b.user_type_id ");
             // Descriptions come from extended properties, where minor_id is the column id; columns
             // without one get an empty string.
@@ -408,9 +409,8 @@ namespace TorvaLin.Sql.DataAccess.SqlServer
             sb.Append("IsNull(b.is_output, 0) As IsOutput, IsNull(b.is_nullable,0) As IsNullable, IsNull(b.parameter_id,-1 ) As OrderIndex ");
             sb.Append("From sysobjects a  ");
             sb.Append("Left Join sys.all_parameters b On b.object_id = a.id ");
-            // Types are joined only on system_type_id, so a parameter whose system type is shared
-            // by several types can come back as more than one row.
-            sb.Append("Left Join sys.types c On b.system_type_id= c.system_type_id ");
+            // Types are joined on system_type_id and user_type_id, so each parameter is one row.
+            sb.Append("Left Join sys.types c On b.system_type_id= c.system_type_id And b.user_type_id= c.user_type_id ");
             sb.Append("Where a.xtype='P' and a.type='P' ");
             if (!string.IsNullOrEmpty(name))
                 sb.AppendFormat(" and a.name='{0}'", name.Replace("'", "''"));
