@@ -37,6 +37,9 @@ namespace TorvaLin.Sql.Tests
             Assert.Equal("Select Count(*) From [Product] Where CharIndex('en',Name)>0", sqlServer.GetCount<Product>(x => x.Name.Contains("en")));
             Assert.Equal("Select dt.* From(Select 'Name' As FieldName, cast(Name as nvarchar(max)) As FieldValue,  cast(Count(*) as bigint) As [Count] From Product Group By Name ) dt Where dt.[Count]>1",
                 sqlServer.GetMultiplicity<Product>(x => x.Name));
+            Assert.Equal("Select dt.* From(Select 'Name' As FieldName, \"Name\" As FieldValue, Cast(Count(*) as number(10)) As \"Count\" From \"Product\" Group By \"Name\" )dt Where dt.\"Count\">1 ",
+                oracle.GetMultiplicity<Product>(x => x.Name));
+            Assert.Equal(" Select Case When Exists(Select 1 From \"Product\" Where Stock>3) Then 1  Else 0 End From dual ", oracle.GetExists<Product>(x => x.Stock > 3));
             Assert.Equal("Select Count(*) From \"Product\" Where Name Not Like '%en%'", oracle.GetCount<Product>(x => !x.Name.Contains("en")));
 
             var stocked = new List<Expression<Func<Product, bool>>> { x => x.Stock > 3 };
@@ -64,6 +67,8 @@ namespace TorvaLin.Sql.Tests
             Assert.Equal("Delete From [Tag] Where ([Name]=@Name Or [Name] Is Null And @Name Is Null) And ([Weight]=@Weight Or [Weight] Is Null And @Weight Is Null)",
                 sqlServer.CreateMitaroEntity(new Tag(), Actions.Delete).SqlText);
             Assert.Equal("Delete From Product Where \"Id\"=:Id", oracle.CreateMitaroEntity(p, Actions.Delete).SqlText);
+            Assert.Equal("Delete From Tag Where (\"Name\"=:Name Or \"Name\" Is Null And :Name Is Null) And (\"Weight\"=:Weight Or \"Weight\" Is Null And :Weight Is Null)",
+                oracle.CreateMitaroEntity(new Tag(), Actions.Delete).SqlText);
         }
 
         [Fact]
@@ -73,6 +78,8 @@ namespace TorvaLin.Sql.Tests
             Assert.Equal("Select [Id],[Tenant],[Rank] From [Ticket] Where Tenant='t''1'", sqlServer.GetSelect<Ticket>());
             Assert.Equal("Select [Id],[Tenant],[Rank] From [Ticket] Where   Rank=3 And Tenant='t''1'  order by Id asc Offset 0 Row Fetch Next 10 Row Only",
                 sqlServer.GetSelect(new List<Expression<Func<Ticket, bool>>> { x => x.Rank == 3 }, new OrderExp<Ticket>(x => x.Id, true), 1, 10));
+            Assert.Equal("Select * From (Select \"_t\".*, RowNum as rn From (Select \"Id\",\"Tenant\",\"Rank\" From \"Ticket\" Where \"Tenant\"='t''1' Order By Id Asc) \"_t\" Where RowNum<=10) \"_tt\" Where \"_tt\".rn>0",
+                oracle.GetSelect(new List<Expression<Func<Ticket, bool>>>(), new OrderExp<Ticket>(x => x.Id, true), 1, 10));
             Assert.Equal("Select \"Id\",\"Tenant\",\"Rank\" From \"Ticket\" Where Rank=3 And \"Tenant\"='t''1'",
                 oracle.GetSelect<Ticket>(x => x.Rank == 3));
         }

@@ -42,9 +42,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             // Output shape: a timestamp header comment, then the namespace, then one public class
             // named after the table holding one property per column, in column order.
             StringBuilder classStr = new StringBuilder();
-            // The "hh" format is the 12-hour clock with no AM/PM marker, so morning and evening
-            // times look the same in the header.
-            classStr.AppendFormat($"/*Create by TorvaLin.Sql {DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss")} */\r\n");
+            classStr.AppendFormat($"/*Create by TorvaLin.Sql {DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")} */\r\n");
             classStr.Append($"namespace {fullNamespace} \r\n {{ \r\n");
             classStr.Append($"\tpublic class  {tableInfo.Name} \r\n \t{{ \r\n");
             foreach (ColumnInfo column in tableInfo.Columns)
@@ -67,7 +65,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             // property, bool columns one nullable property, and everything else the same property
             // as the entity class.
             StringBuilder classStr = new StringBuilder();
-            classStr.AppendFormat($"/*Create by TorvaLin.Sql {DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss")} */\r\n");
+            classStr.AppendFormat($"/*Create by TorvaLin.Sql {DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")} */\r\n");
             classStr.Append($"namespace {fullNamespace} \r\n {{ \r\n");
             classStr.Append($"\tpublic class  {tableInfo.Name + "Query"} \r\n \t{{ \r\n");
             foreach (ColumnInfo column in tableInfo.Columns)
@@ -295,9 +293,9 @@ namespace TorvaLin.Sql.DataAccess.Oracle
         public static OracleCommand CreateCommand(OracleConnection sqlConnection, OracleTransaction sqlTransaction, string commandText, object data)
         {
             // Binds every public property of data as a parameter, by property name, with null sent
-            // as DBNull. BindByName is left at its default here, so the driver matches parameters
-            // by position and property order must match the placeholder order.
+            // as DBNull. BindByName is set, so the placeholders may come in any order and repeat.
             OracleCommand sqlCommand = CreateCommand(sqlConnection, sqlTransaction, commandText);
+            sqlCommand.BindByName = true;
             var properties = data.GetType().GetProperties();
             foreach (var property in properties)
             {

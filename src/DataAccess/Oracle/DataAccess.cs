@@ -109,7 +109,8 @@ namespace TorvaLin.Sql.DataAccess.Oracle
                     if (instances.TryDequeue(out MitaroEntity instance))
                     {
                         OracleCommand sqlCommand;
-                        if (instance.Action == Actions.Add || instance.Action == Actions.Update)
+                        // A delete of a type without keys matches every property, so all are bound.
+                        if (instance.Action == Actions.Add || instance.Action == Actions.Update || instance.Action == Actions.Delete && !instance.Keys.HasValue())
                         {
                             sqlCommand = CommonFactory.CreateCommand(sqlConnection, sqlTransaction, instance.SqlText, instance.Data);
                         }
@@ -140,6 +141,12 @@ namespace TorvaLin.Sql.DataAccess.Oracle
                 {
                     sqlTransaction.Rollback();
                 }
+                // The queue is emptied after a failure, so entities that did not run are dropped
+                // rather than retried; writes queued while a commit succeeds stay queued.
+                if (!instances.IsEmpty)
+                {
+                    instances.Clear();
+                }
                 throw new MitaroException(ex.Message);
             }
             finally
@@ -152,12 +159,6 @@ namespace TorvaLin.Sql.DataAccess.Oracle
                 {
                     sqlConnection.Close();
                     sqlConnection.Dispose();
-                }
-                // The queue is always left empty, even after a failure, so entities that did not
-                // run are dropped rather than retried.
-                if (!instances.IsEmpty)
-                {
-                    instances.Clear();
                 }
             }
         }
@@ -172,6 +173,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             OracleConnection sqlConnection = new OracleConnection(connectionString);
             try
             {
+                sqlConnection.Open();
                 using (OracleBulkCopy sqlBulkCopy = new OracleBulkCopy(sqlConnection))
                 {
                     // Rows are sent in batches of 10000. Columns are mapped by identical names, so

@@ -8,8 +8,8 @@ using System.Linq.Expressions;
 
 namespace TorvaLin.Sql.DataAccess.Oracle {
 	/// <summary>
-	/// Keeps one key-to-entity map per cached type; entries are keyed by the concatenated key
-	/// column values of each row.
+	/// Keeps one key-to-entity map per cached type; entries are keyed by the key column values of
+	/// each row, joined with "|".
 	/// </summary>
 	internal class DataCache: IMitaroCache {
 
@@ -76,10 +76,11 @@ namespace TorvaLin.Sql.DataAccess.Oracle {
 			var keyValues = new System.Text.StringBuilder();
 			// Keys are sorted by name so the composite key does not depend on configuration order.
 			var keyNames = typeSet.Keys.OrderBy(k => k);
+			int index = 0;
 			foreach (var k in keyNames) {
-				// Values are joined with no separator, so keys "1","12" and "11","2" both give
-				// "112" and collide.
-				keyValues.AppendFormat("{0}", EmitFunc.GetValue(data, k));
+				// Values are joined with "|", so keys "1","12" give "1|12" and "11","2" give "11|2".
+				keyValues.AppendFormat("{0}{1}", index > 0 ? "|" : "", EmitFunc.GetValue(data, k));
+				index++;
 			}
 			return keyValues.ToString();
 		}
@@ -110,11 +111,12 @@ namespace TorvaLin.Sql.DataAccess.Oracle {
 					ReferType = type,
 					Data = data,
 				};
-				// Update is remove-then-add, so a missing key throws and a reader may briefly see
-				// no entry between the two steps.
-				if (!_data[type].TryRemove(key, out CacheEntity _) || !_data[type].TryAdd(key, cacheEntity)) {
+				// The entry is replaced in one step, so a reader never sees it missing; a missing
+				// key throws.
+				if (!_data[type].ContainsKey(key)) {
 					throw new MitaroException("update cache data error, type:" + type.Name + ", Key:" + cacheEntity.Key);
 				}
+				_data[type][key] = cacheEntity;
 
 			} else {
 				throw new MitaroException("cache set error, type:" + type.Name);
@@ -151,9 +153,8 @@ namespace TorvaLin.Sql.DataAccess.Oracle {
 
 		public int? GetInt<T>(string key, Expression<Func<T, object>> property) where T : class {
 			var result = GetValue(key, property);
-			// Unboxing cast: throws if the stored value is not exactly an int, unlike GetDecimal
-			// which converts.
-			return result != null ? (int)result : null;
+			// Converts any numeric value, like GetDecimal.
+			return result != null ? Convert.ToInt32(result) : null;
 		}
 
 		public decimal? GetDecimal<T>(string key, Expression<Func<T, object>> property) where T : class {

@@ -77,7 +77,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle {
 
 		public decimal? GetSum(string sql) {
 			var result = GetValue(sql);
-			return result != null ? Convert.ToDecimal(result) : null;
+			return result != null && result != DBNull.Value ? Convert.ToDecimal(result) : null;
 		}
 
 		public string? GetMax(string sql) {

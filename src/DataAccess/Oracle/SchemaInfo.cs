@@ -100,9 +100,10 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             {
                 if (i.Contains("User Id", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    // Takes only the text after the first '='; a value holding '=' is cut off
-                    // there, and a "User Id" entry without '=' throws IndexOutOfRangeException.
-                    userName = i.Split('=')[1];
+                    // Takes only the text after the first '=', without surrounding spaces; a value
+                    // holding '=' is cut off there, and a "User Id" entry without '=' throws
+                    // IndexOutOfRangeException.
+                    userName = i.Split('=')[1].Trim();
                     break;
                 }
             }

@@ -120,7 +120,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             // This returns 1 or 0 instead of rows, so the caller always reads a single scalar.
             // Exists stops at the first matching row.
             sql.AppendFormat(" Case When Exists(Select 1 From \"{0}\" Where {1}) Then 1 ", typeof(T).Name, MitaroVisitor.Creater<T>(exp, Domains.DataBaseType.Oracle).Visit());
-            sql.Append(" Else 0 End  ");
+            sql.Append(" Else 0 End From dual ");
 
             return sql.ToString();
         }
@@ -157,9 +157,9 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             // The inner query groups by the property and counts the rows in each group. The outer
             // query keeps only values that appear more than once.
             sql.Append("Select dt.* From(");
-            // Argument {0} is used three times: as a quoted string literal naming the field, as
-            // the value column, and as the Group By key.
-            sql.AppendFormat("Select '{0}' As FieldName, \"{0}\" As FieldValue, Cast(Count(*) as number(10)) As \"Count\" From \"{1}\" Group By {0} ", propertyName, typeof(T).Name);
+            // Argument {0} is used three times: as a quoted string literal naming the field, and
+            // as the quoted value column and Group By key.
+            sql.AppendFormat("Select '{0}' As FieldName, \"{0}\" As FieldValue, Cast(Count(*) as number(10)) As \"Count\" From \"{1}\" Group By \"{0}\" ", propertyName, typeof(T).Name);
             sql.Append(")dt Where dt.\"Count\">1 ");
 
             return sql.ToString();
@@ -254,7 +254,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
         {
             string tableName = typeof(T).Name;
             string orderSql = GetOrderSql(orderExps);
-            string where = GetWhere(exp);
+            string where = GetFilter(GetWhere(exp));
 
             StringBuilder strSql = new();
             strSql.Append("Select * From (");
@@ -292,7 +292,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
         {
             string tableName = typeof(T).Name;
             string orderSql = GetOrderSql(orderExps);
-            string where = GetWhere(exp);
+            string where = GetFilter(GetWhere(exp));
 
             StringBuilder strSql = new();
             strSql.Append("Select * From (");
@@ -511,7 +511,8 @@ namespace TorvaLin.Sql.DataAccess.Oracle
 
             int index = 0;
             // With keys given, the row is matched on those columns alone. Without keys, every
-            // public property has to match its bind, so each one needs a parameter.
+            // public property has to match its bind, a null matching a null, so each one needs a
+            // parameter.
             if (keys.HasValue())
             {
                 foreach (string key in keys)
@@ -524,7 +525,7 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             {
                 foreach (PropertyInfo info in type.GetProperties())
                 {
-                    sql.AppendFormat("{0}\"{1}\"=:{1}", index > 0 ? " And " : "", info.Name);
+                    sql.AppendFormat("{0}(\"{1}\"=:{1} Or \"{1}\" Is Null And :{1} Is Null)", index > 0 ? " And " : "", info.Name);
                     index++;
                 }
             }
