@@ -94,15 +94,17 @@ namespace TorvaLin.Sql.Caches
         }
 
         /// <summary>
-        /// Concatenates key values sorted by property name, with no separator: keys (1, 23) and
-        /// (12, 3) both give "123".
+        /// Joins key values sorted by property name with "|": keys (1, 23) give "1|23" and (12, 3)
+        /// give "12|3".
         /// </summary>
         private string GetKeyValue(TypeSet typeSet, object data)
         {
             StringBuilder sb = new StringBuilder();
+            int index = 0;
             foreach (var item in typeSet.Keys.OrderBy(k => k))
             {
-                sb.AppendFormat("{0}", data.GetValue(item));
+                sb.AppendFormat("{0}{1}", index > 0 ? "|" : "", data.GetValue(item));
+                index++;
             }
             return sb.ToString();
         }
@@ -131,12 +133,13 @@ namespace TorvaLin.Sql.Caches
             {
                 var key = GetKeyValue(_cacheConfig.GetTypeSet(type), data);
                 var cache = new CacheEntity() { Key = key, ReferType = type, Data = data };
-                // Remove then add, not atomic: a reader between the two steps finds the key
-                // missing, and a missing key throws.
-                if (!(_data[type].TryRemove(key, out _) && _data[type].TryAdd(key, cache)))
+                // Replaced in one step, so a reader never finds the key missing; a missing key
+                // throws.
+                if (!_data[type].ContainsKey(key))
                 {
                     throw new MitaroException("update cache data error, type:" + type.Name + ", Key:" + cache.Key);
                 };
+                _data[type][key] = cache;
             }
             else
             {
@@ -185,8 +188,8 @@ namespace TorvaLin.Sql.Caches
         public int? GetInt<T>(string key, Expression<Func<T, object>> property) where T : class
         {
             var result = GetValue(key, property);
-            // The direct cast requires the stored value to be an int; another numeric type throws.
-            return result == null ? null : (int)result;
+            // Any numeric type is converted to an int.
+            return result == null ? null : Convert.ToInt32(result);
         }
 
         public decimal? GetDecimal<T>(string key, Expression<Func<T, object>> property) where T : class

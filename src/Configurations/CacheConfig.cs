@@ -57,7 +57,7 @@ namespace TorvaLin.Sql.Configurations
             }
             else
             {
-                throw new MitaroException("cache set error. The type: " + typeSet.ReferType.Name + " missing keys !");
+                throw new MitaroException("cache set error. The type: " + typeof(T).Name + " missing keys !");
             }
         }
 
@@ -73,7 +73,7 @@ namespace TorvaLin.Sql.Configurations
         /// </summary>
         internal TypeSet GetTypeSet(Type type)
         {
-            return _cacheSet.IsEmpty ? null : _cacheSet[type];
+            return _cacheSet.TryGetValue(type, out TypeSet typeSet) ? typeSet : null;
         }
     }
 }

@@ -496,11 +496,9 @@ namespace TorvaLin.Sql.Repository
         /// </summary>
         public void Flush()
         {
+            // TransCommit drains the queue, so writes queued by another thread meanwhile stay
+            // queued for the next Flush.
             _dataAccess.TransCommit(_mitaroInstances);
-
-            _mitaroInstances.Clear();
-
-            ((IMitaroContext)this).Dispose();
         }
 
         /// <summary>
