@@ -95,8 +95,8 @@ namespace TorvaLin.Sql.DataAccess.Oracle
         {
             // Drains the queue in FIFO order inside one transaction, the ambient one when there is
             // one. Insert and Update bind all
-            // entity properties; Delete and UpdateWithSql bind only the key properties; any other
-            // action runs the SQL with no parameters.
+            // entity properties; Delete and UpdateWithSql bind only the key properties, or all of
+            // them for a delete without keys; any other action runs the SQL with no parameters.
             int result = 0;
             OracleConnection sqlConnection = new OracleConnection(connectionString);
             OracleTransaction sqlTransaction = null;
