@@ -118,7 +118,7 @@ namespace TorvaLin.Sql.DataAccess.MySQL
         {
             string dataType = dr.GetString("TypeName");
             // Text and blob types report no usable length, so their length is set to 0 instead of
-            // being read; other lengths, in characters, can pass Int16 and are capped at Int32.
+            // being read; other lengths are in characters, may exceed Int16 and are capped at Int32.
             int typeLength = dataType.Equals("text") || dataType.Equals("longtext") || dataType.Equals("blob") || dataType.Equals("longblob") || dataType.Equals("mediumtext") ? 0 : (int)Math.Min(dr.GetInt64("TypeLength"), int.MaxValue);
             var col = new ColumnInfo
             {
