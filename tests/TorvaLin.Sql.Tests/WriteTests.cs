@@ -86,7 +86,8 @@ namespace TorvaLin.Sql.Tests
             ctx.Delete(new Memo { Body = null, Weight = 2 });
             ctx.Flush();
 
-            Assert.Equal(("ink", null), (ctx.Find<Order>(x => x.Id == order.Id).Item, ctx.Find<Order>(x => x.Id == order.Id).Note));
+            var row = ctx.Find<Order>(x => x.Id == order.Id);
+            Assert.Equal(("ink", null), (row.Item, row.Note));
             Assert.Equal(new[] { "a" }, ctx.FindList<Memo>().Select(x => x.Body));
         }
 
