@@ -28,11 +28,7 @@ namespace TorvaLin.Sql
         /// </summary>
         public string GetKey()
         {
-            string si = "CKey";
-            string d = Guid.NewGuid().ToString().Replace("-", "")[..6];
-            string num = DateTime.Now.Millisecond.ToString().PadLeft(3, '0');
-
-            return si + d + num;
+            return "CKey" + Guid.NewGuid().ToString().Replace("-", "")[..6] + DateTime.Now.Millisecond.ToString().PadLeft(3, '0');
         }
 
         public Mitaro(DataBaseType dataBaseType,string connectionString)

@@ -115,8 +115,7 @@ namespace TorvaLin.Sql.Expressions
                 else
                 if (type == typeof(bool) || type == typeof(bool?))
                 {
-                    var res = Convert.ToBoolean(value) ? "1" : "0";
-                    return res;
+                    return Convert.ToBoolean(value) ? "1" : "0";
                 }
                 else
                 {

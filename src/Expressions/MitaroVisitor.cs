@@ -37,29 +37,29 @@ namespace TorvaLin.Sql.Expressions
             {
                 return new LambdaVisitor(lambdaExpression, dbType);
             }
-            if (exp is MemberExpression)
+            if (exp is MemberExpression memberExpression)
             {
-                return new MemberVisitor((exp as MemberExpression)!, dbType, fn);
+                return new MemberVisitor(memberExpression, dbType, fn);
             }
-            if (exp is ParameterExpression)
+            if (exp is ParameterExpression parameterExpression)
             {
-                return new ParameterVisitor((exp as ParameterExpression)!, dbType);
+                return new ParameterVisitor(parameterExpression, dbType);
             }
-            if (exp is MethodCallExpression) //有方法调用需要解析
+            if (exp is MethodCallExpression methodCallExpression) //有方法调用需要解析
             {
-                return new MethodVisitor((exp as MethodCallExpression)!, dbType);
+                return new MethodVisitor(methodCallExpression, dbType);
             }
-            if (exp is ConstantExpression)
+            if (exp is ConstantExpression constantExpression)
             {
-                return new ConstantVisitor((exp as ConstantExpression)!, dbType, fn);
+                return new ConstantVisitor(constantExpression, dbType, fn);
             }
-            if (exp is UnaryExpression)
+            if (exp is UnaryExpression unaryExpression)
             {
-                return new UnaryVistor((exp as UnaryExpression)!, dbType);
+                return new UnaryVistor(unaryExpression, dbType);
             }
-            if (exp is BinaryExpression)
+            if (exp is BinaryExpression binaryExpression)
             {
-                return new BinaryVisitor((exp as BinaryExpression)!, dbType);
+                return new BinaryVisitor(binaryExpression, dbType);
             }
             return null;
         }

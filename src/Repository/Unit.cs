@@ -177,7 +177,7 @@ namespace TorvaLin.Sql.Repository
         public IList<T> FindList<T>(List<Expression<Func<T, bool>>> exp, OrderExp<T> orderExps, int pageIndex, int pageSize, out int recordCount) where T : class
         {
             // A null filter list counts the whole table instead.
-            recordCount = exp!=null?((IMitaroContext)this).Count(exp):((IMitaroContext)this).Count<T>();
+            recordCount = exp!=null?Count(exp):Count<T>();
 
             if (recordCount > 0)
             {
@@ -195,7 +195,7 @@ namespace TorvaLin.Sql.Repository
         /// </summary>
         public IList<T> FindList<T>(List<Expression<Func<T, bool>>> exp, OrderExp<T> orderExp, Ignore<T> properties, int pageIndex, int pageSize, out int recordCount) where T : class
         {
-            recordCount = exp != null ? ((IMitaroContext)this).Count(exp) : ((IMitaroContext)this).Count<T>();
+            recordCount = exp != null ? Count(exp) : Count<T>();
 
             if (recordCount > 0)
             {
@@ -212,7 +212,7 @@ namespace TorvaLin.Sql.Repository
         /// </summary>
         public IList<T> FindList<T>(List<Expression<Func<T, bool>>> exp, OrderExp<T> orderExp, Concern<T> properties, int pageIndex, int pageSize, out int recordCount) where T : class
         {
-                 recordCount = exp != null ? ((IMitaroContext)this).Count(exp) : ((IMitaroContext)this).Count<T>();
+                 recordCount = exp != null ? Count(exp) : Count<T>();
 
                  if (recordCount > 0)
                  {
@@ -423,9 +423,7 @@ namespace TorvaLin.Sql.Repository
         /// </summary>
         public object[] ExecProcedure(string name, object[] parameters, bool hasOut)
         {
-            object[] obj =  _dataAccess.ExecProcedure(name, parameters,hasOut);
-
-            return obj;
+            return _dataAccess.ExecProcedure(name, parameters,hasOut);
         }
 
         /// <summary>
@@ -450,9 +448,7 @@ namespace TorvaLin.Sql.Repository
         /// </summary>
         public int ExecNonQuery(string sql)
         {
-            int scalar = _dataAccess.ExecNonQuery(sql);
-
-            return scalar;
+            return _dataAccess.ExecNonQuery(sql);
         }
 
         /// <summary>
@@ -461,9 +457,7 @@ namespace TorvaLin.Sql.Repository
         /// </summary>
         public int ExecNonQuery(string[] sqlArray)
         {
-            int scalar = _dataAccess.ExecNonQuery(sqlArray);
-
-            return scalar;
+            return _dataAccess.ExecNonQuery(sqlArray);
         }
 
 
