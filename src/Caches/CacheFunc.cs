@@ -41,14 +41,14 @@ namespace TorvaLin.Sql.Caches
             // The array is sized from the list and then filled in list order, so property names
             // keep the order they were added in.
             int count = exps.Count;
-            var context = new string[count];
+            var names = new string[count];
             count = 0;
             foreach (var item in exps)
             {
-                context[count] = TypeFunc.GetName(item.Exp);
+                names[count] = TypeFunc.GetName(item.Exp);
                 count++;
             }
-            return context;
+            return names;
         }
         /// <summary>
         /// 获取主键的集合
@@ -61,14 +61,14 @@ namespace TorvaLin.Sql.Caches
             // The key filter runs twice, once to size the array and once to fill it. Both passes
             // must use the same predicate or the array length will not match.
             int count = exps.Where(x => x.IsKey).Count();
-            var context = new string[count];
+            var names = new string[count];
             count = 0;
             foreach (var item in exps.Where(x => x.IsKey))
             {
-                context[count] = TypeFunc.GetName(item.Exp);
+                names[count] = TypeFunc.GetName(item.Exp);
                 count++;
             }
-            return context;
+            return names;
         }
     }
 }

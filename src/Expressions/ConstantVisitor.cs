@@ -36,34 +36,34 @@ namespace TorvaLin.Sql.Expressions
                 //获取类赋值方式
                 var arr = fieldName.Split('.');
                 var field = cstExp.Value.GetType().GetField(arr[0]);
-                var ss = field!.GetValue(cstExp.Value);
-                if (ss!.GetType().IsValueType)
+                var fieldValue = field!.GetValue(cstExp.Value);
+                if (fieldValue!.GetType().IsValueType)
                 {
-                    Sql.AppendFormat("{0}", FormatValue(field.FieldType, ss));
+                    Sql.AppendFormat("{0}", FormatValue(field.FieldType, fieldValue));
                 }
                 else
                 {
-                    var property = ss.GetType().GetProperty(arr[1]);
+                    var property = fieldValue.GetType().GetProperty(arr[1]);
                     if (property != null)
                     {
-                        Sql.AppendFormat("{0}", FormatValue(property.PropertyType, property.GetValue(ss)));
+                        Sql.AppendFormat("{0}", FormatValue(property.PropertyType, property.GetValue(fieldValue)));
                     }
                     else
                     {
                         for (int i = 1, len = arr.Length - 1; i <= len; i++)
                         {
-                            field = ss.GetType().GetField(arr[i]);
+                            field = fieldValue.GetType().GetField(arr[i]);
                             if (field != null && (field.FieldType.IsValueType || field.FieldType == typeof(string)))
                             {
-                                Sql.AppendFormat("{0}", FormatValue(field.FieldType, field.GetValue(ss)));
+                                Sql.AppendFormat("{0}", FormatValue(field.FieldType, field.GetValue(fieldValue)));
                             }
                             else if (field != null)
                             {
-                                var tt = field.GetValue(ss);
-                                property = tt!.GetType().GetProperty(arr[i + 1]);
+                                var innerValue = field.GetValue(fieldValue);
+                                property = innerValue!.GetType().GetProperty(arr[i + 1]);
                                 if (property != null)
                                 {
-                                    Sql.AppendFormat("{0}", FormatValue(property.PropertyType, property.GetValue(tt)));
+                                    Sql.AppendFormat("{0}", FormatValue(property.PropertyType, property.GetValue(innerValue)));
                                     break;
                                 }
                             }

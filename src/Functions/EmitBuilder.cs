@@ -31,7 +31,7 @@ namespace TorvaLin.Sql.Functions
         public static EmitBuilder CreateBuilder(Type type, IDataRecord dataRecord)
         {
 
-            EmitBuilder dm = new EmitBuilder();
+            EmitBuilder builder = new EmitBuilder();
             DynamicMethod method = new ("MapperCreate", type, [typeof(IDataRecord)], type, true);
             ILGenerator generator = method.GetILGenerator();
 
@@ -81,9 +81,9 @@ namespace TorvaLin.Sql.Functions
             generator.Emit(OpCodes.Ldloc, result);
             generator.Emit(OpCodes.Ret);
 
-            dm.Handler = (Load)method.CreateDelegate(typeof(Load));
+            builder.Handler = (Load)method.CreateDelegate(typeof(Load));
 
-            return dm;
+            return builder;
         }
     }
 

@@ -13,21 +13,21 @@ namespace TorvaLin.Sql.Functions
         public static T MapFrom<T>(this object data)
         {
             var target = Activator.CreateInstance<T>();
-            var temp = typeof(T).GetProperties();
-            var tar = data.GetType().GetProperties();
-            foreach (var item in temp)
+            var targetProperties = typeof(T).GetProperties();
+            var sourceProperties = data.GetType().GetProperties();
+            foreach (var item in targetProperties)
             {
-                var vv = tar.Where(x => x.Name.Equals(item.Name)).FirstOrDefault();
-                if (vv != null)
-                { item.SetValue(target, vv.GetValue(data)); }
+                var source = sourceProperties.Where(x => x.Name.Equals(item.Name)).FirstOrDefault();
+                if (source != null)
+                { item.SetValue(target, source.GetValue(data)); }
             }
             return target;
         }
         public static int GetCount(this object data)
         {
-            var num = data.GetType().GetMethod("get_Count")
+            var count = data.GetType().GetMethod("get_Count")
                 .Invoke(data, null);
-            return num == null ? 0 : (int)num;
+            return count == null ? 0 : (int)count;
         }
         public static object GetItem(this object data, int index)
         {

@@ -53,11 +53,11 @@ namespace TorvaLin.Sql.DataAccess.Oracle {
 		public DataTable GetRows(string sql) {
 			var oracleConn = new OracleConnection(connectionString);
 			try {
-				var dt = new DataSet();
+				var ds = new DataSet();
 				// Fill opens and closes the connection itself, so no explicit Open is needed.
-				var oleDa = new OracleDataAdapter(sql, oracleConn);
-				oleDa.Fill(dt, "ds");
-				return dt != null && dt.Tables.Count > 0 ? dt.Tables[0] : null!;
+				var adapter = new OracleDataAdapter(sql, oracleConn);
+				adapter.Fill(ds, "ds");
+				return ds != null && ds.Tables.Count > 0 ? ds.Tables[0] : null!;
 			} catch (Exception e) {
 				throw new MitaroException(e.Message);
 			} finally {

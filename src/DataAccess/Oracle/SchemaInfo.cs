@@ -110,10 +110,10 @@ namespace TorvaLin.Sql.DataAccess.Oracle
             // An empty userName, with no "User Id" entry found, matches only a row whose UserName
             // is empty, so both lookups usually return null.
             var connectionInfo = GetUserInfo(userName, this._sqlStatement.GetCurrentUser());
-            var connectionInfo2 = GetUserInfo(userName, this._sqlStatement.GetUser());
+            var userInfo = GetUserInfo(userName, this._sqlStatement.GetUser());
             // Both queries must return a row for this user with the same UserId; otherwise
             // ConnectionInfo stays unset and the call throws.
-            if (connectionInfo is not null && connectionInfo2 is not null && connectionInfo.UserId.Equals(connectionInfo2.UserId))
+            if (connectionInfo is not null && userInfo is not null && connectionInfo.UserId.Equals(userInfo.UserId))
             {
                 this.ConnectionInfo = new ConnectionInfo()
                 {
